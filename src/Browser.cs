@@ -108,6 +108,7 @@ namespace BRATAVIK.Skald
         /// </summary>
         internal static void ForceClose()
         {
+            BrowserData.Closed();
             IsOpen = false;
             _drawnOnce = false;
             _announced = false;

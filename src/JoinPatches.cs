@@ -165,8 +165,8 @@ namespace BRATAVIK.Skald
 
         /// <summary>
         /// Runs when FejdStartup.Start completes, which is when the user comes
-        /// back to the title. It forgets a pending join, the browser's data, and
-        /// closes the browser.
+        /// back to the title. It forgets a pending join, the browser's data, the modifier controls the
+        /// title screen has just rebuilt, and closes the browser.
         /// </summary>
         [HarmonyPatch(typeof(FejdStartup), "Start")]
         internal static class FejdStart_Patch
@@ -177,6 +177,7 @@ namespace BRATAVIK.Skald
                 // password of a server chosen earlier.
                 JoinPatches._pendingKey = null;
                 BrowserData.Invalidate();
+                Modifiers.Invalidate();
                 Browser.ForceClose();
             }
         }

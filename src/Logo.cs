@@ -1,5 +1,4 @@
 using System;
-using BRATAVIK.GUI;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;

@@ -119,7 +119,7 @@ namespace BRATAVIK.Skald
         /// priority over the bundled file so that a replacement can be dropped in
         /// without editing anything.
         /// </summary>
-        static string Resolve(string name)
+        internal static string Resolve(string name)
         {
             try
             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using BepInEx;
 using BepInEx.Configuration;
-using BRATAVIK.GUI;
 using HarmonyLib;
 using UnityEngine;
 
