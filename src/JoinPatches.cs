@@ -41,13 +41,16 @@ namespace BRATAVIK.Skald
                     return false;
                 }
 
-                // Set before the password is armed and before the join, because the ServerPassword
-                // getter patch reads it while the join runs.
-                _pendingKey = Servers.KeyFor(join);
+                var key = Servers.KeyFor(join);
 
                 // The password goes in before the join, so the game already has it
                 // when it asks for one.
-                ArmPassword(_pendingKey);
+                ArmPassword(key);
+
+                // Set after the password is armed, so the launch password captured there is the game's
+                // own rather than one the ServerPassword getter patch hands back, and before the join,
+                // because that patch reads it while the join runs.
+                _pendingKey = key;
 
                 // m_joinServer must be written before JoinServer is called, because the game reads
                 // it as the target of the join.
