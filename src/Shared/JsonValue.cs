@@ -103,7 +103,7 @@ namespace BRATAVIK.Shared
         {
             if (text is null) return null;
             var p = new Parser(text);
-            JsonValue v = p.Value(0);
+            JsonValue v = p.Value();
             p.SkipSpace();
             return v != null && p.AtEnd ? v : null;
         }
@@ -111,10 +111,6 @@ namespace BRATAVIK.Shared
         // Each step returns null on bad text, and that null travels straight up to TryParse.
         private sealed class Parser
         {
-            // A file of nothing but brackets would otherwise recurse into a stack overflow,
-            // which no catch can stop and which takes the game down.
-            private const int MaxDepth = 200;
-
             private readonly string _s;
             private int _i;
 
@@ -129,14 +125,14 @@ namespace BRATAVIK.Shared
                 return true;
             }
 
-            internal JsonValue Value(int depth)
+            internal JsonValue Value()
             {
                 SkipSpace();
-                if (AtEnd || depth > MaxDepth) return null;
+                if (AtEnd) return null;
                 switch (_s[_i])
                 {
-                    case '{': return ParseObject(depth);
-                    case '[': return ParseArray(depth);
+                    case '{': return ParseObject();
+                    case '[': return ParseArray();
                     case '"': string s = ParseString(); return s is null ? null : Of(s);
                     case 't': return Word("true") ? new JsonValue(Kind.Bool) { _bool = true } : null;
                     case 'f': return Word("false") ? new JsonValue(Kind.Bool) : null;
@@ -152,7 +148,7 @@ namespace BRATAVIK.Shared
                 return true;
             }
 
-            private JsonValue ParseObject(int depth)
+            private JsonValue ParseObject()
             {
                 _i++;
                 JsonValue o = NewObject();
@@ -165,7 +161,7 @@ namespace BRATAVIK.Shared
                     string key = ParseString();
                     SkipSpace();
                     if (key is null || !Eat(':')) return null;
-                    JsonValue v = Value(depth + 1);
+                    JsonValue v = Value();
                     if (v is null) return null;
                     // A repeated key keeps the last value read.
                     o.Set(key, v);
@@ -175,7 +171,7 @@ namespace BRATAVIK.Shared
                 }
             }
 
-            private JsonValue ParseArray(int depth)
+            private JsonValue ParseArray()
             {
                 _i++;
                 JsonValue a = NewArray();
@@ -183,7 +179,7 @@ namespace BRATAVIK.Shared
                 if (Eat(']')) return a;
                 while (true)
                 {
-                    JsonValue v = Value(depth + 1);
+                    JsonValue v = Value();
                     if (v is null) return null;
                     a._items.Add(v);
                     SkipSpace();

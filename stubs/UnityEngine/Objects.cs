@@ -372,9 +372,12 @@ namespace UnityEngine
     public sealed class Animator : Behaviour
     {
         const float TriggerSeconds = 2f;
-        readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
+        Dictionary<string, bool> _bools = new Dictionary<string, bool>();
         string _state = "";
         float _until;
+
+        // A copy starts from rest rather than sharing what the original was told.
+        internal override void Attach(GameObject go) { base.Attach(go); _bools = new Dictionary<string, bool>(); _state = ""; _until = 0f; }
 
         public AnimatorUpdateMode updateMode { get; set; }
 
