@@ -28,7 +28,6 @@ namespace UnityEngine
         internal void Resize(int w, int h) { width = w; height = h; _pixels = new Color[w * h]; }
 
         public void SetPixel(int x, int y, Color color) => _pixels[y * width + x] = color;
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 

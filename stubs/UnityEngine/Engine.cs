@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime => Engine.Step;
         public static float realtimeSinceStartup => time;
-        public static int frameCount { get; internal set; }
     }
 
     public static class Screen
@@ -72,7 +71,6 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.time += Step;
-            Time.frameCount++;
             var input = Inputs.Count > 0 ? Inputs.Dequeue() : null;
             Input.KeyThisFrame = input?.type == EventType.KeyDown ? input.keyCode : KeyCode.None;
             Input.MouseThisFrame = input?.type == EventType.MouseDown;

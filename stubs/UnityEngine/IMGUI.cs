@@ -28,7 +28,6 @@ namespace UnityEngine
     {
         public static readonly GUIContent none = new GUIContent("");
         public string text;
-        public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
     }
 
@@ -42,15 +41,10 @@ namespace UnityEngine
     {
         public static GUIStyle none => new GUIStyle();
 
-        public string name { get; set; } = "";
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public GUIStyleState hover { get; set; } = new GUIStyleState();
         public GUIStyleState active { get; set; } = new GUIStyleState();
         public GUIStyleState focused { get; set; } = new GUIStyleState();
-        public GUIStyleState onNormal { get; set; } = new GUIStyleState();
-        public GUIStyleState onHover { get; set; } = new GUIStyleState();
-        public GUIStyleState onActive { get; set; } = new GUIStyleState();
-        public GUIStyleState onFocused { get; set; } = new GUIStyleState();
         public int fontSize { get; set; }
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
@@ -63,9 +57,6 @@ namespace UnityEngine
         public RectOffset overflow { get; set; } = new RectOffset();
         public float fixedWidth { get; set; }
         public float fixedHeight { get; set; }
-        public Vector2 contentOffset { get; set; }
-        public bool stretchWidth { get; set; }
-        public bool stretchHeight { get; set; }
 
         public GUIStyle() { }
 
@@ -147,14 +138,7 @@ namespace UnityEngine
             _clip = top.Value;
         }
 
-        public static void Label(Rect position, string text) => Label(position, text, GUIStyle.none);
-        public static void Label(Rect position, GUIContent content, GUIStyle style) => Label(position, content?.text, style);
         public static void Label(Rect position, string text, GUIStyle style) { if (!string.IsNullOrEmpty(text)) Record("label", position, text); }
-
-        public static void Box(Rect position, string text, GUIStyle style) => Label(position, text, style);
-
-        public static bool Button(Rect position, string text) => Button(position, new GUIContent(text), GUIStyle.none);
-        public static bool Button(Rect position, string text, GUIStyle style) => Button(position, new GUIContent(text), style);
 
         /// <summary>True for a mouse-down inside it while enabled, which it uses up.</summary>
         public static bool Button(Rect position, GUIContent content, GUIStyle style)

@@ -37,13 +37,6 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.persistent = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            if (original is GameObject go) return (T)(Object)Copy(go, null, true);
-            if (original is Component c) return Copy(c.gameObject, null, true).GetComponent(c.GetType()) as T;
-            return (T)original.ShallowCopy();
-        }
-
         public static GameObject Instantiate(GameObject original, Transform parent, bool worldPositionStays) => Copy(original, parent, worldPositionStays);
 
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
@@ -126,16 +119,13 @@ namespace UnityEngine
 
         public Transform transform { get; internal set; }
 
-        public GameObject(string name) : this(name, new Type[0]) { }
-
-        public GameObject(string name, params Type[] types)
+        public GameObject(string name)
         {
             this.name = name;
             transform = new Transform();
             transform.Attach(this);
             components.Add(transform);
             Engine.Objects.Add(this);
-            foreach (var t in types) AddComponent(t);
         }
 
         public bool activeSelf => activeSelfValue;
@@ -169,7 +159,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault(c => !((Object)(object)c).destroyed);
         public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
-        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -262,10 +251,9 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopAllCoroutines() => Engine.Coroutines.RemoveAll(c => c.Owner == this);
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentT;
         internal List<Transform> children = new List<Transform>();
@@ -296,10 +284,7 @@ namespace UnityEngine
 
         public Vector3 right => rotation * Vector3.right;
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 up => rotation * Vector3.up;
         public Transform root => parentT is null ? this : parentT.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
 
@@ -326,8 +311,6 @@ namespace UnityEngine
             }
             return t;
         }
-
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 
     public sealed class RectTransform : Component
@@ -365,7 +348,6 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         public int tagHash { get; internal set; }
-        public bool IsTag(string tag) => tagHash == Animator.StringToHash(tag);
     }
 
     /// <summary>Records what it is told. A fired trigger is its current state for a short fixed time.</summary>
@@ -384,7 +366,6 @@ namespace UnityEngine
         public static int StringToHash(string name) => name.GetHashCode();
 
         public void SetBool(string name, bool value) => _bools[name] = value;
-        public bool GetBool(string name) => _bools.TryGetValue(name, out var v) && v;
         public void ResetTrigger(string name) { if (_state == name) _until = 0f; }
         public void SetTrigger(string name) { _state = name; _until = Time.time + TriggerSeconds; }
         // Playing a state part-way through shortens what is left of the current one.
