@@ -57,7 +57,7 @@ static class Program
             case "frames": Engine.Run(int.Parse(rest)); break;
             case "start": FejdStartup.instance.ShowStartGame(); Engine.Run(2); break;
             case "click": Click(rest); break;
-            case "type": Engine.Type(rest); Settle(); break;
+            case "type": Type(rest); break;
             case "key": Engine.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); Settle(); break;
             case "screen": Screen(); break;
             case "console": Terminal.TryRunCommand(rest); break;
@@ -89,6 +89,15 @@ static class Program
             if (hit == null) { Console.WriteLine("nothing on screen reads '" + target + "'"); return; }
             Engine.Click(hit.Rect.center.x, hit.Rect.center.y);
         }
+        Settle();
+    }
+
+    /// <summary>Types into the field that has the keyboard; with none, the player clicks the first field on screen first.</summary>
+    static void Type(string text)
+    {
+        var field = Engine.Drawn.FirstOrDefault(c => c.Kind == "field" || c.Kind == "password");
+        if (!Engine.KeyboardTaken && field != null) Engine.Click(field.Rect.center.x, field.Rect.center.y);
+        Engine.Type(text);
         Settle();
     }
 

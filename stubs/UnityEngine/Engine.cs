@@ -54,6 +54,9 @@ namespace UnityEngine
 
         public static bool InputPending => Inputs.Count > 0;
 
+        /// <summary>Whether a text field has the keyboard.</summary>
+        public static bool KeyboardTaken => GUI.Focused;
+
         public static void Click(float x, float y) => Inputs.Enqueue(new Event { type = EventType.MouseDown, screenMouse = new Vector2(x, y) });
         public static void Press(KeyCode key) => Inputs.Enqueue(new Event { type = EventType.KeyDown, keyCode = key });
         public static void Type(string text) { foreach (char c in text) Inputs.Enqueue(new Event { type = EventType.KeyDown, character = c }); }

@@ -88,6 +88,7 @@ namespace UnityEngine
         static readonly Stack<KeyValuePair<Vector2, Rect>> Spaces = new Stack<KeyValuePair<Vector2, Rect>>();
         /// <summary>The text field that has the keyboard, by its screen rect.</summary>
         static Rect? _focus;
+        internal static bool Focused => _focus.HasValue;
 
         internal static void Pass(Event e, List<MonoBehaviour> behaviours)
         {
