@@ -41,6 +41,12 @@ namespace Skald.Tests
             Assert.Matches(@"\[Warning *: +Skald\].*could not find 'nowhere\.png'", missing);
             Assert.DoesNotContain("occupies", missing);
 
+            game.Write("BepInEx/config/Skald/scrawl.png", "not a picture");
+            Printed.Edit(game, "File = nowhere.png", "File = scrawl.png");
+            string unreadable = game.Run();
+            Assert.Matches(@"\[Warning *: +Skald\].*scrawl\.png' is not an image", unreadable);
+            Assert.DoesNotContain("occupies", unreadable);
+
             Printed.Edit(game, "Logo = true", "Logo = false");
             string off = game.Run();
             Assert.DoesNotMatch(@"(?i)\[\w+ *: +Skald\].*logo", off);
@@ -60,6 +66,22 @@ namespace Skald.Tests
             Printed.Edit(game, "Volume = 3", "Volume = 0.5");
             string own = game.Run();
             Assert.Contains("[game] music: playing 'menu': clip mine, volume 0.40, loop yes", own);
+        }
+
+        [Fact]
+        public void Music_MissingUnknownOrUnreadableTrackWarnsAndKeepsTheGamesOwn()
+        {
+            using var game = new Game();
+            game.Write("BepInEx/config/Skald/track.flac", "fLaC");
+            game.Write("BepInEx/config/Skald/broken.ogg", "not an ogg stream");
+            foreach (var (file, warning) in new[] { ("nowhere.ogg", "could not find 'nowhere.ogg'"), ("track.flac", "is not ogg, wav or mp3"), ("broken.ogg", "could not load") })
+            {
+                game.Write(Printed.Cfg, "[Music]\nFile = " + file + "\n");
+                string output = game.Run();
+                Assert.Matches(@"\[Warning *: +Skald\].*" + Regex.Escape(warning), output);
+                Assert.Contains("[game] music: playing 'menu': clip menu_theme, volume 0.80, loop no", output);
+                Assert.DoesNotContain("loop yes", output);
+            }
         }
 
         [Fact]
