@@ -109,6 +109,8 @@ namespace BRATAVIK.Skald
         internal static void ForceClose()
         {
             BrowserData.Closed();
+            // Tick no longer runs once the browser is closed, so the native panel is shown again here.
+            if (FejdStartup.instance != null) Veil(FejdStartup.instance.m_startGamePanel, false);
             IsOpen = false;
             _drawnOnce = false;
             _announced = false;
@@ -166,10 +168,12 @@ namespace BRATAVIK.Skald
                     }
                     else if (!take && _announced)
                     {
+                        _announced = false;
                         // The native window is visible again, so say so rather than leave the
-                        // player wondering.
-                        Safety.Warn("Browser.NotDrawing",
-                            "the browser stopped rendering, so Valheim's own Start Game window is visible again. Nothing is lost. This is a bug in Skald; please report it.");
+                        // player wondering, unless one of Valheim's own dialogs is simply up.
+                        if (!Suspended)
+                            Safety.Warn("Browser.NotDrawing",
+                                "the browser stopped rendering, so Valheim's own Start Game window is visible again. Nothing is lost. This is a bug in Skald; please report it.");
                     }
                 }
 

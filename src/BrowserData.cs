@@ -244,7 +244,8 @@ namespace BRATAVIK.Skald
         internal static void Opened()
         {
             if (!Resolve()) return;
-            try { _lists[_tab].OnOpen(); }
+            // The stored filter goes to the list first, as it may have been set before the lists resolved.
+            try { _lists[_tab].SetFilter(_filter, false); _lists[_tab].OnOpen(); }
             catch (Exception e) { Safety.Failed("BrowserData.Opened", e); }
 
             // Refreshes every list that allows it, not just the open tab, so the other tabs

@@ -80,10 +80,10 @@ namespace BRATAVIK.Skald
             { hideFlags = HideFlags.HideAndDontSave, wrapMode = TextureWrapMode.Clamp, filterMode = FilterMode.Bilinear };
             for (int y = 0; y < h; y++)
             {
-                // k runs from 1 at y=0 down to 0 at y=h-1, and alpha is k squared. With h=64 and
-                // y=32, k is about 0.492 and alpha is about 0.242. h must be at least 2, or this
-                // divides by zero.
-                float k = 1f - y / (float)(h - 1);
+                // Row 0 is the bottom of a texture, so k runs from 0 at y=0 up to 1 at the top row
+                // y=h-1, and alpha is k squared. With h=64 and y=32, k is about 0.508 and alpha is
+                // about 0.258. h must be at least 2, or this divides by zero.
+                float k = y / (float)(h - 1);
                 t.SetPixel(0, y, new Color(1f, 1f, 1f, k * k));
             }
             t.Apply(); return t;
@@ -130,7 +130,8 @@ namespace BRATAVIK.Skald
         // A 0..1 value per id, stepped toward its target on each repaint at
         // speed units per second.
         private static readonly Dictionary<int, float> Anim = new Dictionary<int, float>();
-        private static float _last;
+        // When each id was last stepped, so every element drawn in a repaint gets its own elapsed time.
+        private static readonly Dictionary<int, float> Last = new Dictionary<int, float>();
 
         internal static float Ease(int id, bool target, float speed = 12f)
         {
@@ -145,8 +146,9 @@ namespace BRATAVIK.Skald
                 float now = Time.realtimeSinceStartup;
                 // Capping dt at 0.05s means a long gap (the first frame, or a panel that was
                 // hidden) moves a value at most 0.05*speed, which is 0.6 at the default speed.
-                float dt = Mathf.Clamp(now - _last, 0f, 0.05f);
-                _last = now;
+                Last.TryGetValue(id, out float last);
+                float dt = Mathf.Clamp(now - last, 0f, 0.05f);
+                Last[id] = now;
                 v = Mathf.MoveTowards(v, target ? 1f : 0f, dt * speed);
                 Anim[id] = v;
             }

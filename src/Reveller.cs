@@ -208,7 +208,7 @@ namespace BRATAVIK.Skald
 					Strip<MonoBehaviour>(go);
 					Strip<Rigidbody>(go);
 					Collider[] colliders = go.GetComponentsInChildren<Collider>(true);
-					for (int i = 0; i < colliders.Length; i++) UnityEngine.Object.Destroy(colliders[i]);
+					for (int i = 0; i < colliders.Length; i++) UnityEngine.Object.DestroyImmediate(colliders[i]);
 
 					// The joint is reparented to the hand before the holder is destroyed;
 					// otherwise it would be destroyed along with the holder.
@@ -228,7 +228,8 @@ namespace BRATAVIK.Skald
 		static void Strip<T>(GameObject go) where T : Component
 		{
 			T[] parts = go.GetComponentsInChildren<T>(true);
-			for (int i = 0; i < parts.Length; i++) UnityEngine.Object.Destroy(parts[i]);
+			// Removed at once: a deferred Destroy would leave them to wake when the joint goes under the hand.
+			for (int i = 0; i < parts.Length; i++) UnityEngine.Object.DestroyImmediate(parts[i]);
 		}
 
 		void FindHead(GameObject go)

@@ -137,7 +137,7 @@ namespace BRATAVIK.Skald
                 // and partly cloud moves only the rest.
                 FileHelpers.FileSource target = toCloud ? FileHelpers.FileSource.Cloud : FileHelpers.FileSource.Local;
 
-                bool refusedForSpace = false;
+                bool refusedForSpace = false, failed = false;
                 foreach (SaveFile f in e.Save.AllFiles)
                 {
                     if (f is null || f.m_source == target)
@@ -148,6 +148,7 @@ namespace BRATAVIK.Skald
                     {
                         continue;
                     }
+                    failed = true;
                     if (deniedForCapacity)
                     {
                         refusedForSpace = true;
@@ -162,6 +163,7 @@ namespace BRATAVIK.Skald
 
                 Status = refusedForSpace
                     ? "Not Enough Cloud Storage. Nothing Was Moved."
+                    : failed ? "That Move Failed."
                     : toCloud ? "Moved To Cloud." : "Moved To Local.";
             }
             catch (Exception ex)

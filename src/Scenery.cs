@@ -128,10 +128,9 @@ namespace BRATAVIK.Skald
         {
             foreach (T c in go.GetComponentsInChildren<T>(true))
             {
-                // Object.Destroy runs at the end of the frame, so the components still exist until
-                // then. Activating the copy inside the same call can still wake them, although
-                // ZNetView initialisation stays held off.
-                UnityEngine.Object.Destroy(c);
+                // Object.Destroy would run at the end of the frame, leaving the components to wake
+                // when the copy is activated inside the same call, so they are removed at once.
+                UnityEngine.Object.DestroyImmediate(c);
             }
         }
 

@@ -67,6 +67,11 @@ namespace BRATAVIK.Skald
         private static readonly Dictionary<string, Entry> Store = new Dictionary<string, Entry>(StringComparer.OrdinalIgnoreCase);
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         private static bool _loaded;
+        /// <summary>
+        /// Set when servers.json is there but could not be read whole, so Save leaves it as it is
+        /// rather than overwrite it with what little was read.
+        /// </summary>
+        private static bool _unreadable;
 
         /// <summary>
         /// Reads a stored last-joined value as Unix seconds, converting one written as a
@@ -286,6 +291,7 @@ namespace BRATAVIK.Skald
                 }
 
                 JsonValue root = JsonValue.TryParse(File.ReadAllText(path));
+                _unreadable = root is null;
                 if (root is null || root.IsNull)
                 {
                     return;
@@ -315,12 +321,18 @@ namespace BRATAVIK.Skald
             }
             catch (Exception ex)
             {
+                _unreadable = true;
                 Safety.Failed("Servers.Load", ex);
             }
         }
 
         private static void Save()
         {
+            if (_unreadable)
+            {
+                Safety.Warn("Servers.Unreadable", "servers.json could not be read, so it is left as it is and server notes and passwords changed now are kept only until the game closes.");
+                return;
+            }
             try
             {
                 JsonValue arr = JsonValue.NewArray();

@@ -109,14 +109,14 @@ namespace BRATAVIK.Skald
             }
         }
 
-        public string Hair(Random rng)
+        public string Hair(System.Random rng)
         {
             // An empty list gives the fixed "HairNone" name instead of letting rng.Next(0) hand
             // back index 0 on an empty list.
             return Hairs.Count > 0 ? Hairs[rng.Next(Hairs.Count)] : "HairNone";
         }
 
-        public string Beard(Random rng)
+        public string Beard(System.Random rng)
         {
             return Beards.Count > 0 ? Beards[rng.Next(Beards.Count)] : "BeardNone";
         }
@@ -125,7 +125,7 @@ namespace BRATAVIK.Skald
         /// The set must hold at least one name: an empty array makes the index zero and the lookup
         /// throws.
         /// </summary>
-        public string Pick(string[] set, Random rng)
+        public string Pick(string[] set, System.Random rng)
         {
             return set[rng.Next(set.Length)];
         }
@@ -133,13 +133,13 @@ namespace BRATAVIK.Skald
         /// <summary>
         /// A value between the character creator's two skin tones.
         /// </summary>
-        public Vector3 SkinColor(Random rng)
+        public Vector3 SkinColor(System.Random rng)
         {
             Color c = Color.Lerp(_skin0, _skin1, (float)rng.NextDouble());
             return new Vector3(c.r, c.g, c.b);
         }
 
-        public Vector3 HairColor(Random rng)
+        public Vector3 HairColor(System.Random rng)
         {
             // The tint is a random point between the two hair colours, scaled by a brightness
             // drawn between _hairMin and _hairMax. With the defaults, a brightness draw of 0.5

@@ -1,14 +1,17 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using BRATAVIK.Skald;
+using UnityEngine;
 using Xunit;
 using Column = BRATAVIK.Skald.BrowserData.Column;
 
 namespace Skald.Tests
 {
-    /// <summary>The browser's server lists: sorting, the community merge, favourites (servers.txt in InProcess).</summary>
+    /// <summary>The browser's server lists: sorting, the community merge, favourites (servers.txt in InProcess);
+    /// its hold on the game's Start Game panel, and its eased highlights.</summary>
     [Collection("in-process")]
     public class BrowsingRules
     {
@@ -83,6 +86,78 @@ namespace Skald.Tests
             Assert.Empty(File.ReadAllLines(file));
             BrowserData.ToggleFavourite(join);
             Assert.True(BrowserData.IsFavourite(join));
+        }
+
+        [Fact]
+        public void Start_panel_shows_under_a_game_dialog_and_once_the_browser_is_gone()
+        {
+            _game.Title();
+            FejdStartup title = FejdStartup.instance;
+            title.ShowStartGame();
+            Engine.Run(3);
+            var veil = title.m_startGamePanel.GetComponent<CanvasGroup>();
+            Assert.Equal(0f, veil.alpha);
+
+            // One of the game's own dialogs: the panel shows under it and is veiled again after, and no bug is reported.
+            var log = new StringWriter();
+            TextWriter was = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                title.m_removeWorldDialog.SetActive(true);
+                Engine.Run(2);
+                Assert.Equal(1f, veil.alpha);
+                title.m_removeWorldDialog.SetActive(false);
+                Engine.Run(2);
+                Assert.Equal(0f, veil.alpha);
+            }
+            finally { Console.SetOut(was); }
+            Assert.DoesNotContain("stopped rendering", log.ToString());
+            Assert.Contains("has taken over", log.ToString());
+
+            // Back, then the browser turned off: the game's own panel opens usable.
+            var back = Engine.Drawn.Last(c => c.Text == "Back");
+            Engine.Click(back.Rect.center.x, back.Rect.center.y);
+            Engine.Run(2);
+            try
+            {
+                SkaldPlugin.BrowserEnabled.Value = false;
+                title.ShowStartGame();
+                Engine.Run(2);
+                Assert.Equal(1f, veil.alpha);
+                Assert.True(veil.interactable);
+            }
+            finally { SkaldPlugin.BrowserEnabled.Value = true; }
+        }
+
+        sealed class EaseProbe : MonoBehaviour
+        {
+            internal bool Target;
+            internal float First, Second;
+
+            void OnGUI()
+            {
+                if (Event.current.type != EventType.Repaint) return;
+                First = Chrome.Ease(-1, Target);
+                Second = Chrome.Ease(-2, Target);
+            }
+        }
+
+        [Fact]
+        public void Every_eased_highlight_in_a_repaint_moves_with_the_time_passed()
+        {
+            var go = new GameObject("EaseProbe");
+            var probe = go.AddComponent<EaseProbe>();
+            try
+            {
+                Engine.Run(1);
+                probe.Target = true;
+                Engine.Run(1);
+                // A frame is a tenth of a second, capped at 0.05 s: 0.6 at the default speed.
+                Assert.Equal(0.6f, probe.First, 3);
+                Assert.Equal(0.6f, probe.Second, 3);
+            }
+            finally { UnityEngine.Object.DestroyImmediate(go); }
         }
     }
 }

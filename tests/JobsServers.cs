@@ -100,6 +100,14 @@ namespace Skald.Tests
             entry = Saved(game, Odin);
             Assert.False(entry.TryGetProperty("password", out _), "the password is still saved");
             Assert.Equal("Valhalla", entry.GetProperty("nickname").GetString());
+
+            // A servers.json cut short is left as it is, not overwritten with the one nickname set now.
+            using var broken = WithServers();
+            string cut = "{\"servers\": [{\"key\": \"" + Thor + "\", \"nickname\": \"Den\"}";
+            broken.Write("BepInEx/config/Skald/servers.json", cut);
+            string output = broken.Run("start", "click Servers", "click Friends", "click Odin's Hall", NicknameField, "type Valhalla", "click Save");
+            Assert.Equal(cut, File.ReadAllText(broken.File("BepInEx", "config", "Skald", "servers.json")));
+            Assert.Matches(@"\[Warning *: +Skald\].*servers\.json could not be read", output);
         }
 
         [Fact]

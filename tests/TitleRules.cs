@@ -57,6 +57,33 @@ namespace Skald.Tests
             }
         }
 
+        /// <summary>Counts its copies that wake.</summary>
+        sealed class Woken : MonoBehaviour
+        {
+            internal static int Count;
+            void Awake() => Count++;
+        }
+
+        [Fact]
+        public void Joints_and_the_hot_tub_are_stripped_before_they_can_wake()
+        {
+            _game.Title();
+            var prefabs = ObjectDB.instance.m_items.Where(i => i.name.StartsWith("joint")).Append(Scenery.Piece(Scenery.HotTub)).ToList();
+            foreach (var prefab in prefabs) prefab.AddComponent<Woken>();
+            Woken.Count = 0;
+            try
+            {
+                typeof(Revel).GetMethod("Build", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { FejdStartup.instance });
+                Assert.Contains(UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name == "SkaldJoint");
+                Assert.True(Scenery.TubAlive);
+                Assert.Equal(0, Woken.Count);
+            }
+            finally
+            {
+                foreach (var prefab in prefabs) UnityEngine.Object.DestroyImmediate(prefab.GetComponent<Woken>());
+            }
+        }
+
         [Fact]
         public void RandomJoint_hands_out_only_installed_joints()
         {

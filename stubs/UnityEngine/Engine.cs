@@ -98,7 +98,7 @@ namespace UnityEngine
 
         internal static void Later(Object obj, float when) => Pending.Add(new KeyValuePair<Object, float>(obj, when));
 
-        static void Kill(Object obj)
+        internal static void Kill(Object obj)
         {
             if (obj.destroyed) return;
             if (obj is GameObject go)

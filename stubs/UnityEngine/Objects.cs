@@ -31,6 +31,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) { if (!Dead(obj)) Engine.Later(obj, Time.time + t); }
+        public static void DestroyImmediate(Object obj) { if (!Dead(obj)) Engine.Kill(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
