@@ -18,10 +18,10 @@ namespace BRATAVIK.Skald
             if (string.IsNullOrEmpty(msg) && _page == Page.Servers)
                 msg = Secret.IsStrong ? "Saved passwords are protected with your Windows account."
                                       : "Saved passwords are obfuscated only on this system.";
-            GUI.Label(new Rect(r.x + 146f, r.y, r.width - 420f, 34f), msg ?? "", BRATAVIK.Shared.Theme.Small);
+            GUI.Label(new Rect(r.x + 146f, r.y, r.width - 420f, 34f), msg ?? "", Theme.Small);
 
             var count = _page == Page.Worlds ? Worlds.Current.Count + " Worlds" : BrowserData.Current.Count + " Servers";
-            GUI.Label(new Rect(r.xMax - 260f, r.y, 260f, 34f), count, BRATAVIK.Shared.Theme.SmallRight);
+            GUI.Label(new Rect(r.xMax - 260f, r.y, 260f, 34f), count, Theme.SmallRight);
         }
 
         private static void Rule(Rect r) { Chrome.Rule(r, false); }
@@ -33,9 +33,9 @@ namespace BRATAVIK.Skald
 
         private static void SectionLabel(Rect r, string text)
         {
-            GUI.Label(r, text, BRATAVIK.Shared.Theme.Small);
-            BRATAVIK.Shared.Theme.Fill(new Rect(r.x, r.yMax - 2f, 28f, 1f),
-                new Color(BRATAVIK.Shared.Theme.Brass.r, BRATAVIK.Shared.Theme.Brass.g, BRATAVIK.Shared.Theme.Brass.b, 0.7f));
+            GUI.Label(r, text, Theme.Small);
+            Theme.Fill(new Rect(r.x, r.yMax - 2f, 28f, 1f),
+                new Color(Theme.Brass.r, Theme.Brass.g, Theme.Brass.b, 0.7f));
         }
 
         private static void Dot(Rect r, Color c) { Chrome.Dot(r, c, true); }
@@ -46,12 +46,12 @@ namespace BRATAVIK.Skald
 
         private static void Stat(Rect r, string label, string value, Color tint)
         {
-            Chrome.Surface(r, BRATAVIK.Shared.Theme.StoneDeep, 0.09f);
-            BRATAVIK.Shared.Theme.Outline(r, new Color(0f, 0f, 0f, 0.6f), 1f);
-            Chrome.Corners(r, new Color(BRATAVIK.Shared.Theme.Brass.r, BRATAVIK.Shared.Theme.Brass.g, BRATAVIK.Shared.Theme.Brass.b, 0.3f), 8f);
+            Chrome.Surface(r, Theme.StoneDeep, 0.09f);
+            Theme.Outline(r, new Color(0f, 0f, 0f, 0.6f), 1f);
+            Chrome.Corners(r, new Color(Theme.Brass.r, Theme.Brass.g, Theme.Brass.b, 0.3f), 8f);
 
             var prev = GUI.contentColor;
-            GUI.contentColor = BRATAVIK.Shared.Theme.BrassHi;
+            GUI.contentColor = Theme.BrassHi;
             GUI.Label(new Rect(r.x + 14f, r.y + 7f, r.width - 28f, 16f), Chrome.Space(label), Chrome.Caps);
             GUI.contentColor = tint;
             GUI.Label(new Rect(r.x + 14f, r.y + 24f, r.width - 28f, 28f), value, Chrome.Numeral);
@@ -68,11 +68,11 @@ namespace BRATAVIK.Skald
             // GUI.enabled is false.
             bool hot = r.Contains(Event.current.mousePosition) && GUI.enabled;
             var box = new Rect(r.x, r.y + 5f, 18f, 18f);
-            BRATAVIK.Shared.Theme.Fill(box, BRATAVIK.Shared.Theme.StoneDeep);
-            BRATAVIK.Shared.Theme.Outline(box, value ? BRATAVIK.Shared.Theme.Brass : new Color(0f, 0f, 0f, 0.6f), 1f);
-            if (value) BRATAVIK.Shared.Theme.Fill(new Rect(box.x + 4f, box.y + 4f, box.width - 8f, box.height - 8f), BRATAVIK.Shared.Theme.BrassHi);
-            GUI.Label(new Rect(r.x + 28f, r.y, r.width - 28f, r.height), label, hot ? BRATAVIK.Shared.Theme.BodyHi : BRATAVIK.Shared.Theme.Body);
-            if (GUI.Button(r, GUIContent.none, BRATAVIK.Shared.Theme.Blank)) value = !value;
+            Theme.Fill(box, Theme.StoneDeep);
+            Theme.Outline(box, value ? Theme.Brass : new Color(0f, 0f, 0f, 0.6f), 1f);
+            if (value) Theme.Fill(new Rect(box.x + 4f, box.y + 4f, box.width - 8f, box.height - 8f), Theme.BrassHi);
+            GUI.Label(new Rect(r.x + 28f, r.y, r.width - 28f, r.height), label, hot ? Theme.BodyHi : Theme.Body);
+            if (GUI.Button(r, GUIContent.none, Theme.Blank)) value = !value;
             return r.yMax + 2f;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using BRATAVIK.Shared;
 using UnityEngine;
 
 namespace BRATAVIK.Skald
@@ -214,7 +215,7 @@ namespace BRATAVIK.Skald
             try
             {
                 if (!IsOpen || Suspended) return;
-                BRATAVIK.Shared.Theme.EnsureBuilt();
+                Theme.EnsureBuilt();
                 Chrome.EnsureBuilt();
                 EnsureStyles();
 
@@ -226,7 +227,7 @@ namespace BRATAVIK.Skald
                 GUI.backgroundColor = Color.white;
                 // GUI.Window returns the rect after any drag, so storing it back keeps the new
                 // position.
-                _window = GUI.Window(WindowId, _window, DrawWindow, GUIContent.none, BRATAVIK.Shared.Theme.Blank);
+                _window = GUI.Window(WindowId, _window, DrawWindow, GUIContent.none, Theme.Blank);
             }
             catch (Exception e)
             {
@@ -246,16 +247,16 @@ namespace BRATAVIK.Skald
             // Styles are built once, after the theme, since they copy the theme's styles.
             if (_mid != null) return;
 
-            _mid = new GUIStyle(BRATAVIK.Shared.Theme.Body) { alignment = TextAnchor.MiddleCenter };
-            _midHi = new GUIStyle(BRATAVIK.Shared.Theme.BodyHi) { alignment = TextAnchor.MiddleCenter };
-            _capHead = new GUIStyle(BRATAVIK.Shared.Theme.Small) { alignment = TextAnchor.MiddleLeft };
+            _mid = new GUIStyle(Theme.Body) { alignment = TextAnchor.MiddleCenter };
+            _midHi = new GUIStyle(Theme.BodyHi) { alignment = TextAnchor.MiddleCenter };
+            _capHead = new GUIStyle(Theme.Small) { alignment = TextAnchor.MiddleLeft };
         }
 
         private static void DrawWindow(int id)
         {
             var win = new Rect(0, 0, _window.width, _window.height);
             Chrome.Shadow(win, 22f, 0.9f);
-            BRATAVIK.Shared.Theme.DrawSlab(win);
+            Theme.DrawSlab(win);
 
             float pad = 30f;
             // Half padding above, so the masthead sits higher than the side margins.
@@ -301,21 +302,21 @@ namespace BRATAVIK.Skald
         {
             float y = inner.y;
 
-            GUI.Label(new Rect(inner.x, y, 420f, 34f), "SKALD", BRATAVIK.Shared.Theme.Wordmark);
+            GUI.Label(new Rect(inner.x, y, 420f, 34f), "SKALD", Theme.Wordmark);
             GUI.Label(new Rect(inner.x + 2f, y + 32f, 520f, 20f),
-                _page == Page.Servers ? "Choose A Server To Join" : "Choose A World To Play Or Host", BRATAVIK.Shared.Theme.Small);
+                _page == Page.Servers ? "Choose A Server To Join" : "Choose A World To Play Or Host", Theme.Small);
 
             // The two pages.
             float segW = 150f;
             float segH = 38f;
             // Two segments right-aligned in the masthead, each 150 wide, so 300 in total.
             var rail = new Rect(inner.xMax - segW * 2f, y + 4f, segW * 2f, segH);
-            BRATAVIK.Shared.Theme.Fill(rail, BRATAVIK.Shared.Theme.StoneDeep);
-            BRATAVIK.Shared.Theme.Outline(rail, new Color(0f, 0f, 0f, 0.6f), 1f);
+            Theme.Fill(rail, Theme.StoneDeep);
+            Theme.Outline(rail, new Color(0f, 0f, 0f, 0.6f), 1f);
             Segment(new Rect(rail.x, rail.y, segW, segH), "Worlds", Page.Worlds);
             Segment(new Rect(rail.x + segW, rail.y, segW, segH), "Servers", Page.Servers);
-            BRATAVIK.Shared.Theme.Outline(rail,
-                new Color(BRATAVIK.Shared.Theme.Brass.r, BRATAVIK.Shared.Theme.Brass.g, BRATAVIK.Shared.Theme.Brass.b, 0.5f), 1f);
+            Theme.Outline(rail,
+                new Color(Theme.Brass.r, Theme.Brass.g, Theme.Brass.b, 0.5f), 1f);
 
             y += 64f;
             Rule(new Rect(inner.x, y, inner.width, 1f));
@@ -330,18 +331,18 @@ namespace BRATAVIK.Skald
             bool hot = r.Contains(Event.current.mousePosition);
             if (on)
             {
-                BRATAVIK.Shared.Theme.Fill(r, BRATAVIK.Shared.Theme.StoneHi);
-                BRATAVIK.Shared.Theme.Fill(new Rect(r.x, r.y, r.width, 1f), new Color(BRATAVIK.Shared.Theme.BrassHi.r, BRATAVIK.Shared.Theme.BrassHi.g, BRATAVIK.Shared.Theme.BrassHi.b, 0.55f));
-                BRATAVIK.Shared.Theme.Fill(new Rect(r.x, r.yMax - 2f, r.width, 2f), BRATAVIK.Shared.Theme.Brass);
+                Theme.Fill(r, Theme.StoneHi);
+                Theme.Fill(new Rect(r.x, r.y, r.width, 1f), new Color(Theme.BrassHi.r, Theme.BrassHi.g, Theme.BrassHi.b, 0.55f));
+                Theme.Fill(new Rect(r.x, r.yMax - 2f, r.width, 2f), Theme.Brass);
             }
             else if (hot)
             {
-                BRATAVIK.Shared.Theme.Fill(r, new Color(BRATAVIK.Shared.Theme.StoneHi.r, BRATAVIK.Shared.Theme.StoneHi.g, BRATAVIK.Shared.Theme.StoneHi.b, 0.5f));
+                Theme.Fill(r, new Color(Theme.StoneHi.r, Theme.StoneHi.g, Theme.StoneHi.b, 0.5f));
             }
-            GUI.Label(r, label, on ? BRATAVIK.Shared.Theme.TabOn : BRATAVIK.Shared.Theme.TabOff);
+            GUI.Label(r, label, on ? Theme.TabOn : Theme.TabOff);
             // The transparent button is drawn after the label so it takes the click, and clicking
             // the page already shown does nothing.
-            if (GUI.Button(r, GUIContent.none, BRATAVIK.Shared.Theme.Blank) && !on) SetPage(page);
+            if (GUI.Button(r, GUIContent.none, Theme.Blank) && !on) SetPage(page);
         }
 
         // The search belongs to the page it was made on.

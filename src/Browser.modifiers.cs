@@ -10,14 +10,14 @@ namespace BRATAVIK.Skald
     {
         private static void DrawModifiers(Rect body)
         {
-            BRATAVIK.Shared.Theme.Fill(body, new Color(0f, 0f, 0f, 0.55f));
+            Theme.Fill(body, new Color(0f, 0f, 0f, 0.55f));
             float w = Mathf.Min(780f, body.width - 32f);
             float h = Mathf.Min(580f, body.height - 16f);
             var panel = new Rect(body.x + (body.width - w) * 0.5f, body.y + (body.height - h) * 0.5f, w, h);
             var area = Chrome.Card(panel, "WORLD MODIFIERS");
 
             float y = area.y;
-            GUI.Label(new Rect(area.x, y, area.width, 18f), "Presets", BRATAVIK.Shared.Theme.Small);
+            GUI.Label(new Rect(area.x, y, area.width, 18f), "Presets", Theme.Small);
             y += 24f;
             float pw = (area.width - 16f) / 3f;
             for (int i = 0; i < Modifiers.Presets.Length; i++)
@@ -59,16 +59,16 @@ namespace BRATAVIK.Skald
                     bool on = option.Value == current;
                     bool hot = br.Contains(Event.current.mousePosition);
 
-                    BRATAVIK.Shared.Theme.Fill(br, on ? new Color(BRATAVIK.Shared.Theme.Brass.r, BRATAVIK.Shared.Theme.Brass.g, BRATAVIK.Shared.Theme.Brass.b, 0.3f)
+                    Theme.Fill(br, on ? new Color(Theme.Brass.r, Theme.Brass.g, Theme.Brass.b, 0.3f)
                         : new Color(0f, 0f, 0f, hot ? 0.5f : 0.3f));
-                    BRATAVIK.Shared.Theme.Outline(br, on ? new Color(BRATAVIK.Shared.Theme.BrassHi.r, BRATAVIK.Shared.Theme.BrassHi.g, BRATAVIK.Shared.Theme.BrassHi.b, 0.8f)
+                    Theme.Outline(br, on ? new Color(Theme.BrassHi.r, Theme.BrassHi.g, Theme.BrassHi.b, 0.8f)
                         : new Color(0f, 0f, 0f, 0.55f), 1f);
                     var prev = GUI.contentColor;
-                    GUI.contentColor = on ? BRATAVIK.Shared.Theme.BrassHi : BRATAVIK.Shared.Theme.Text;
+                    GUI.contentColor = on ? Theme.BrassHi : Theme.Text;
                     GUI.Label(br, option.Name, Chrome.Mid);
                     GUI.contentColor = prev;
 
-                    if (GUI.Button(br, GUIContent.none, BRATAVIK.Shared.Theme.Blank) && !on) Modifiers.Set(slider, option.Value);
+                    if (GUI.Button(br, GUIContent.none, Theme.Blank) && !on) Modifiers.Set(slider, option.Value);
                 }
                 y += 32f;
             }
@@ -107,7 +107,7 @@ namespace BRATAVIK.Skald
 
         private static void DrawNewWorld(Rect body)
         {
-            BRATAVIK.Shared.Theme.Fill(body, new Color(0f, 0f, 0f, 0.55f));
+            Theme.Fill(body, new Color(0f, 0f, 0f, 0.55f));
             float w = Mathf.Min(560f, body.width - 32f);
             float h = 260f;
             var panel = new Rect(body.x + (body.width - w) * 0.5f, body.y + (body.height - h) * 0.5f, w, h);
@@ -123,7 +123,7 @@ namespace BRATAVIK.Skald
             // The minimum counts trimmed characters, and Create passes the trimmed name on.
             bool short_ = (_newName ?? "").Trim().Length < 5;
             if (short_)
-                GUI.Label(new Rect(area.x + 100f, y, area.width - 100f, 20f), "Five Characters Minimum", BRATAVIK.Shared.Theme.Dim);
+                GUI.Label(new Rect(area.x + 100f, y, area.width - 100f, 20f), "Five Characters Minimum", Theme.Dim);
             y += 26f;
 
             GUI.Label(new Rect(area.x, y, 90f, 30f), "Seed", Chrome.FieldLabel);
@@ -142,7 +142,7 @@ namespace BRATAVIK.Skald
 
         private static void DrawRemoveWorld(Rect body)
         {
-            BRATAVIK.Shared.Theme.Fill(body, new Color(0f, 0f, 0f, 0.55f));
+            Theme.Fill(body, new Color(0f, 0f, 0f, 0.55f));
             var world = Worlds.Selected;
             // Closes itself if the selected world has gone, so Delete never acts on no world.
             if (world == null) { _removing = false; return; }
@@ -152,8 +152,8 @@ namespace BRATAVIK.Skald
             var panel = new Rect(body.x + (body.width - w) * 0.5f, body.y + (body.height - h) * 0.5f, w, h);
             var area = Chrome.Card(panel, "REMOVE WORLD");
 
-            GUI.Label(new Rect(area.x, area.y + 8f, area.width, 30f), world.m_name, BRATAVIK.Shared.Theme.Heading);
-            GUI.Label(new Rect(area.x, area.y + RowH, area.width, RowH), "This deletes the world and its backups. It cannot be undone.", BRATAVIK.Shared.Theme.Dim);
+            GUI.Label(new Rect(area.x, area.y + 8f, area.width, 30f), world.m_name, Theme.Heading);
+            GUI.Label(new Rect(area.x, area.y + RowH, area.width, RowH), "This deletes the world and its backups. It cannot be undone.", Theme.Dim);
 
             if (Button(new Rect(panel.xMax - 166f, panel.yMax - 52f, 150f, 40f), "Delete", primary: true, danger: true))
             {
@@ -166,7 +166,7 @@ namespace BRATAVIK.Skald
 
         private static void DrawSaves(Rect body)
         {
-            BRATAVIK.Shared.Theme.Fill(body, new Color(0f, 0f, 0f, 0.55f));
+            Theme.Fill(body, new Color(0f, 0f, 0f, 0.55f));
             float w = Mathf.Min(900f, body.width - 32f);
             float h = Mathf.Min(560f, body.height - 16f);
             var panel = new Rect(body.x + (body.width - w) * 0.5f, body.y + (body.height - h) * 0.5f, w, h);
@@ -188,11 +188,11 @@ namespace BRATAVIK.Skald
                 bool on = Saves.Selected == e;
                 Chrome.Row(row, ("sav" + e.Name).GetHashCode(), on);
                 GUI.Label(new Rect(row.x + 16f, row.y + 4f, row.width - 90f, 20f), e.Name,
-                    on ? BRATAVIK.Shared.Theme.BodyHi : BRATAVIK.Shared.Theme.Body);
+                    on ? Theme.BodyHi : Theme.Body);
                 GUI.Label(new Rect(row.x + 16f, row.y + 23f, row.width - 90f, 18f),
-                    Saves.SizeText(e.Size) + "   " + e.Backups + " Backups", BRATAVIK.Shared.Theme.Small);
-                GUI.Label(new Rect(row.xMax - 74f, row.y, 66f, row.height), e.IsCloud ? "Cloud" : "Local", BRATAVIK.Shared.Theme.SmallRight);
-                if (GUI.Button(row, GUIContent.none, BRATAVIK.Shared.Theme.Blank))
+                    Saves.SizeText(e.Size) + "   " + e.Backups + " Backups", Theme.Small);
+                GUI.Label(new Rect(row.xMax - 74f, row.y, 66f, row.height), e.IsCloud ? "Cloud" : "Local", Theme.SmallRight);
+                if (GUI.Button(row, GUIContent.none, Theme.Blank))
                 {
                     Saves.Select(e);
                     _confirmDelete = null;
@@ -211,9 +211,9 @@ namespace BRATAVIK.Skald
             else
             {
                 float y = detail.y;
-                GUI.Label(new Rect(detail.x, y, detail.width, 28f), pick.Name, BRATAVIK.Shared.Theme.Heading);
+                GUI.Label(new Rect(detail.x, y, detail.width, 28f), pick.Name, Theme.Heading);
                 y += 32f;
-                GUI.Label(new Rect(detail.x, y, detail.width, 20f), Saves.SizeText(pick.Size) + " total   ·   " + (pick.IsCloud ? "Cloud" : "Local") + "   ·   " + pick.Modified.ToString("yyyy-MM-dd HH:mm"), BRATAVIK.Shared.Theme.Dim);
+                GUI.Label(new Rect(detail.x, y, detail.width, 20f), Saves.SizeText(pick.Size) + " total   ·   " + (pick.IsCloud ? "Cloud" : "Local") + "   ·   " + pick.Modified.ToString("yyyy-MM-dd HH:mm"), Theme.Dim);
                 y += 28f;
 
                 if (Button(new Rect(detail.x, y, 170f, 32f), pick.IsCloud ? "Move To Local" : "Move To Cloud")) Saves.Move(pick, !pick.IsCloud);
@@ -234,13 +234,13 @@ namespace BRATAVIK.Skald
                 y += 40f;
                 Chrome.Rule(new Rect(detail.x, y, detail.width, 1f), false);
                 y += 16f;
-                GUI.Label(new Rect(detail.x, y, detail.width, 18f), "Backups", BRATAVIK.Shared.Theme.Small);
+                GUI.Label(new Rect(detail.x, y, detail.width, 18f), "Backups", Theme.Small);
                 y += 24f;
 
                 var backups = pick.Save?.BackupFiles;
                 if (backups == null || backups.Length == 0)
                 {
-                    GUI.Label(new Rect(detail.x, y, detail.width, 20f), "None.", BRATAVIK.Shared.Theme.Dim);
+                    GUI.Label(new Rect(detail.x, y, detail.width, 20f), "None.", Theme.Dim);
                 }
                 else
                 {
@@ -249,7 +249,7 @@ namespace BRATAVIK.Skald
                     {
                         var f = backups[i];
                         if (f == null) continue;
-                        GUI.Label(new Rect(detail.x, y, detail.width - 96f, 22f), f.LastModified.ToString("yyyy-MM-dd HH:mm") + "   " + Saves.SizeText(f.Size), BRATAVIK.Shared.Theme.Body);
+                        GUI.Label(new Rect(detail.x, y, detail.width - 96f, 22f), f.LastModified.ToString("yyyy-MM-dd HH:mm") + "   " + Saves.SizeText(f.Size), Theme.Body);
                         // Breaks out after a delete, since the backups array may have changed
                         // under the loop.
                         if (Button(new Rect(detail.xMax - 88f, y, 88f, 22f), "Delete", primary: false, danger: true)) { Saves.DeleteBackup(pick, f); break; }
@@ -258,7 +258,7 @@ namespace BRATAVIK.Skald
                 }
             }
 
-            GUI.Label(new Rect(area.x, panel.yMax - 46f, area.width - 180f, 30f), Saves.Status ?? "", BRATAVIK.Shared.Theme.Small);
+            GUI.Label(new Rect(area.x, panel.yMax - 46f, area.width - 180f, 30f), Saves.Status ?? "", Theme.Small);
             if (Button(new Rect(panel.xMax - 166f, panel.yMax - 52f, 150f, 40f), "Done", primary: true))
             {
                 _saves = false;

@@ -27,35 +27,35 @@ namespace BRATAVIK.Skald
 
             float artSize = 62f;
             Chrome.Crest(new Rect(area.x, y, artSize, artSize), row.Key, row.Entry.IsOnline);
-            GUI.Label(new Rect(area.x + artSize + 16f, y + 4f, area.width - artSize - 16f, 30f), row.Display ?? "", BRATAVIK.Shared.Theme.Heading);
+            GUI.Label(new Rect(area.x + artSize + 16f, y + 4f, area.width - artSize - 16f, 30f), row.Display ?? "", Theme.Heading);
             // The key is shown as-is beneath the name.
-            GUI.Label(new Rect(area.x + artSize + 16f, y + 32f, area.width - artSize - 16f, 20f), row.Key ?? "", BRATAVIK.Shared.Theme.MonoDim);
+            GUI.Label(new Rect(area.x + artSize + 16f, y + 32f, area.width - artSize - 16f, 20f), row.Key ?? "", Theme.MonoDim);
             y += artSize + 16f;
 
             float cw = (area.width - 16f) / 3f;
-            Stat(new Rect(area.x, y, cw, 62f), "PLAYERS", row.Entry.m_playerCount + " / " + row.Entry.m_playerLimit, BRATAVIK.Shared.Theme.TextHi);
+            Stat(new Rect(area.x, y, cw, 62f), "PLAYERS", row.Entry.m_playerCount + " / " + row.Entry.m_playerLimit, Theme.TextHi);
             Stat(new Rect(area.x + cw + 8f, y, cw, 62f), "VERSION",
-                row.Entry.m_gameVersion.IsValid() ? row.Entry.m_gameVersion.ToString() : "unknown", row.VersionMismatch ? BRATAVIK.Shared.Theme.Bad : BRATAVIK.Shared.Theme.TextHi);
+                row.Entry.m_gameVersion.IsValid() ? row.Entry.m_gameVersion.ToString() : "unknown", row.VersionMismatch ? Theme.Bad : Theme.TextHi);
             bool hasPassword = row.Saved != null && row.Saved.HasPassword;
             Stat(new Rect(area.x + (cw + 8f) * 2f, y, cw, 62f), "STATUS",
-                row.Entry.IsOnline ? "Up" : "Down", row.Entry.IsOnline ? BRATAVIK.Shared.Theme.Good : BRATAVIK.Shared.Theme.Bad);
+                row.Entry.IsOnline ? "Up" : "Down", row.Entry.IsOnline ? Theme.Good : Theme.Bad);
             y += 78f;
 
             if (row.VersionMismatch)
             {
                 var warn = new Rect(area.x, y, area.width, 30f);
-                BRATAVIK.Shared.Theme.Fill(warn, new Color(BRATAVIK.Shared.Theme.Bad.r, BRATAVIK.Shared.Theme.Bad.g, BRATAVIK.Shared.Theme.Bad.b, 0.14f));
-                BRATAVIK.Shared.Theme.Fill(new Rect(warn.x, warn.y, 3f, warn.height), BRATAVIK.Shared.Theme.Bad);
+                Theme.Fill(warn, new Color(Theme.Bad.r, Theme.Bad.g, Theme.Bad.b, 0.14f));
+                Theme.Fill(new Rect(warn.x, warn.y, 3f, warn.height), Theme.Bad);
                 GUI.Label(new Rect(warn.x + 16f, warn.y, warn.width - 24f, warn.height),
                     "This server is on " + row.Entry.m_gameVersion + " and you are on " + Version.CurrentVersion + ". Joining will fail.",
-                    BRATAVIK.Shared.Theme.Danger);
+                    Theme.Danger);
                 y += 38f;
             }
 
             // What the server is actually called, where it differs from what we show.
             if (!string.IsNullOrEmpty(row.Entry.m_serverName) && row.Entry.m_serverName != row.Display)
             {
-                GUI.Label(new Rect(area.x, y, area.width, 20f), "Listed as " + row.Entry.m_serverName, BRATAVIK.Shared.Theme.Dim);
+                GUI.Label(new Rect(area.x, y, area.width, 20f), "Listed as " + row.Entry.m_serverName, Theme.Dim);
                 y += 26f;
             }
 
@@ -81,15 +81,15 @@ namespace BRATAVIK.Skald
             var maskR = new Rect(form.x + 392f, fy + 11f, 17f, 9f);
             if (hasPassword)
             {
-                Chrome.KeyMark(maskR, BRATAVIK.Shared.Theme.BrassHi);
+                Chrome.KeyMark(maskR, Theme.BrassHi);
                 var saved = GUI.contentColor;
-                GUI.contentColor = BRATAVIK.Shared.Theme.BrassHi;
-                GUI.Label(new Rect(form.x + 416f, fy, form.width - 416f, 30f), "Password Saved, Sent Automatically", BRATAVIK.Shared.Theme.Small);
+                GUI.contentColor = Theme.BrassHi;
+                GUI.Label(new Rect(form.x + 416f, fy, form.width - 416f, 30f), "Password Saved, Sent Automatically", Theme.Small);
                 GUI.contentColor = saved;
             }
             else
             {
-                GUI.Label(new Rect(form.x + 392f, fy, form.width - 392f, 30f), "No Password Saved", BRATAVIK.Shared.Theme.Small);
+                GUI.Label(new Rect(form.x + 392f, fy, form.width - 392f, 30f), "No Password Saved", Theme.Small);
             }
 
             float fy2 = area.yMax - footH + 4f;

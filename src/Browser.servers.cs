@@ -21,18 +21,18 @@ namespace BRATAVIK.Skald
 
                 if (on)
                 {
-                    BRATAVIK.Shared.Theme.Fill(tr, BRATAVIK.Shared.Theme.StoneHi);
-                    BRATAVIK.Shared.Theme.Fill(new Rect(tr.x, tr.y, 3f, tr.height), BRATAVIK.Shared.Theme.Brass);
+                    Theme.Fill(tr, Theme.StoneHi);
+                    Theme.Fill(new Rect(tr.x, tr.y, 3f, tr.height), Theme.Brass);
                 }
                 else if (hot)
                 {
-                    BRATAVIK.Shared.Theme.Fill(tr, new Color(BRATAVIK.Shared.Theme.StoneHi.r, BRATAVIK.Shared.Theme.StoneHi.g, BRATAVIK.Shared.Theme.StoneHi.b, 0.45f));
+                    Theme.Fill(tr, new Color(Theme.StoneHi.r, Theme.StoneHi.g, Theme.StoneHi.b, 0.45f));
                 }
 
                 GUI.Label(new Rect(tr.x + 16f, tr.y, tr.width - 70f, tr.height), BrowserData.TabName(t),
-                    on ? BRATAVIK.Shared.Theme.BodyHi : BRATAVIK.Shared.Theme.Body);
-                GUI.Label(new Rect(tr.xMax - 56f, tr.y, 48f, tr.height), BrowserData.TabTotal(t).ToString(), BRATAVIK.Shared.Theme.SmallRight);
-                if (GUI.Button(tr, GUIContent.none, BRATAVIK.Shared.Theme.Blank) && !on)
+                    on ? Theme.BodyHi : Theme.Body);
+                GUI.Label(new Rect(tr.xMax - 56f, tr.y, 48f, tr.height), BrowserData.TabTotal(t).ToString(), Theme.SmallRight);
+                if (GUI.Button(tr, GUIContent.none, Theme.Blank) && !on)
                 {
                     BrowserData.Tab = t;
                     _listScroll = Vector2.zero;
@@ -68,24 +68,24 @@ namespace BRATAVIK.Skald
             bool hot = r.Contains(Event.current.mousePosition);
             if (on)
             {
-                BRATAVIK.Shared.Theme.Fill(r, new Color(BRATAVIK.Shared.Theme.StoneHi.r, BRATAVIK.Shared.Theme.StoneHi.g, BRATAVIK.Shared.Theme.StoneHi.b, 0.7f));
+                Theme.Fill(r, new Color(Theme.StoneHi.r, Theme.StoneHi.g, Theme.StoneHi.b, 0.7f));
             }
             else if (hot)
             {
-                BRATAVIK.Shared.Theme.Fill(r, new Color(BRATAVIK.Shared.Theme.StoneHi.r, BRATAVIK.Shared.Theme.StoneHi.g, BRATAVIK.Shared.Theme.StoneHi.b, 0.35f));
+                Theme.Fill(r, new Color(Theme.StoneHi.r, Theme.StoneHi.g, Theme.StoneHi.b, 0.35f));
             }
 
             GUI.Label(new Rect(r.x + 16f, r.y, r.width - 50f, r.height), label,
-                on ? BRATAVIK.Shared.Theme.BodyHi : BRATAVIK.Shared.Theme.Dim);
+                on ? Theme.BodyHi : Theme.Dim);
 
             if (on)
             {
                 Chrome.Tri(new Rect(r.xMax - 26f, r.y + r.height * 0.5f - 4f, 9f, 7f),
-                    !BrowserData.SortDescending, BRATAVIK.Shared.Theme.BrassHi);
+                    !BrowserData.SortDescending, Theme.BrassHi);
             }
 
             // Clicking any row, including the active one, passes the column to BrowserData.Sort.
-            if (GUI.Button(r, GUIContent.none, BRATAVIK.Shared.Theme.Blank)) BrowserData.Sort(column);
+            if (GUI.Button(r, GUIContent.none, Theme.Blank)) BrowserData.Sort(column);
         }
 
         private static void DrawServerList(Rect r)
@@ -98,7 +98,7 @@ namespace BRATAVIK.Skald
             Chrome.Field(addr);
             _addBuffer = GUI.TextField(addr, _addBuffer ?? "", 64, Chrome.Entry);
             if (string.IsNullOrEmpty(_addBuffer))
-                GUI.Label(new Rect(addr.x + 17f, addr.y, addr.width, addr.height), "Add By Address", BRATAVIK.Shared.Theme.Dim);
+                GUI.Label(new Rect(addr.x + 17f, addr.y, addr.width, addr.height), "Add By Address", Theme.Dim);
 
             // Add stays disabled for an empty or whitespace-only address; GUI.enabled is restored
             // straight after so later widgets are not greyed.
@@ -154,11 +154,11 @@ namespace BRATAVIK.Skald
 
         private static void DrawRejoin(Rect r, Servers.Entry last)
         {
-            BRATAVIK.Shared.Theme.Fill(r, BRATAVIK.Shared.Theme.StoneHi);
-            BRATAVIK.Shared.Theme.Outline(r, new Color(BRATAVIK.Shared.Theme.Brass.r, BRATAVIK.Shared.Theme.Brass.g, BRATAVIK.Shared.Theme.Brass.b, 0.55f), 1f);
-            BRATAVIK.Shared.Theme.Fill(new Rect(r.x, r.y, 3f, r.height), BRATAVIK.Shared.Theme.Brass);
-            GUI.Label(new Rect(r.x + 16f, r.y + 4f, r.width - 110f, 18f), "LAST PLAYED", BRATAVIK.Shared.Theme.Small);
-            GUI.Label(new Rect(r.x + 16f, r.y + 20f, r.width - 110f, 22f), last.Display, BRATAVIK.Shared.Theme.BodyHi);
+            Theme.Fill(r, Theme.StoneHi);
+            Theme.Outline(r, new Color(Theme.Brass.r, Theme.Brass.g, Theme.Brass.b, 0.55f), 1f);
+            Theme.Fill(new Rect(r.x, r.y, 3f, r.height), Theme.Brass);
+            GUI.Label(new Rect(r.x + 16f, r.y + 4f, r.width - 110f, 18f), "LAST PLAYED", Theme.Small);
+            GUI.Label(new Rect(r.x + 16f, r.y + 20f, r.width - 110f, 22f), last.Display, Theme.BodyHi);
             if (Button(new Rect(r.xMax - 96f, r.y + 8f, 88f, 30f), "Rejoin", primary: true))
             {
                 Join(new ServerJoinData(new ServerJoinDataDedicated(last.Host, (ushort)last.Port)), last.RealName);
@@ -178,32 +178,32 @@ namespace BRATAVIK.Skald
             // 6 pixel gap.
             float nameL = metersL - r.x - 32f - 6f;
 
-            Dot(new Rect(r.x + 16f, r.y + 13f, 6f, 6f), row.Entry.IsOnline ? BRATAVIK.Shared.Theme.Good : BRATAVIK.Shared.Theme.Faint);
-            GUI.Label(new Rect(r.x + 32f, r.y + 5f, nameL, 20f), row.Display ?? "", on ? BRATAVIK.Shared.Theme.BodyHi : BRATAVIK.Shared.Theme.Body);
+            Dot(new Rect(r.x + 16f, r.y + 13f, 6f, 6f), row.Entry.IsOnline ? Theme.Good : Theme.Faint);
+            GUI.Label(new Rect(r.x + 32f, r.y + 5f, nameL, 20f), row.Display ?? "", on ? Theme.BodyHi : Theme.Body);
 
             string sub = row.Entry.m_playerCount + " / " + row.Entry.m_playerLimit;
-            GUI.Label(new Rect(r.x + 32f, r.y + 24f, nameL, 18f), sub, BRATAVIK.Shared.Theme.Small);
+            GUI.Label(new Rect(r.x + 32f, r.y + 24f, nameL, 18f), sub, Theme.Small);
 
             if (row.Entry.IsPasswordProtected)
             {
                 bool saved = row.Saved != null && row.Saved.HasPassword;
                 Chrome.KeyMark(new Rect(r.x + 32f + RowH, r.y + 27f, 17f, 9f),
-                    saved ? BRATAVIK.Shared.Theme.BrassHi : new Color(BRATAVIK.Shared.Theme.Faint.r, BRATAVIK.Shared.Theme.Faint.g, BRATAVIK.Shared.Theme.Faint.b, 0.8f));
+                    saved ? Theme.BrassHi : new Color(Theme.Faint.r, Theme.Faint.g, Theme.Faint.b, 0.8f));
                 if (saved)
-                    GUI.Label(new Rect(r.x + 32f + 66f, r.y + 24f, 90f, 18f), "Saved", BRATAVIK.Shared.Theme.Small);
+                    GUI.Label(new Rect(r.x + 32f + 66f, r.y + 24f, 90f, 18f), "Saved", Theme.Small);
             }
 
             string version = row.Entry.m_gameVersion.IsValid() ? row.Entry.m_gameVersion.ToString() : "?";
             if (row.VersionMismatch)
-                Badge(new Rect(metersL, r.y + 6f, mismatchW, 17f), version, BRATAVIK.Shared.Theme.Bad);
+                Badge(new Rect(metersL, r.y + 6f, mismatchW, 17f), version, Theme.Bad);
             else
-                GUI.Label(new Rect(metersL, r.y + 5f, mismatchW, 18f), version, BRATAVIK.Shared.Theme.SmallRight);
+                GUI.Label(new Rect(metersL, r.y + 5f, mismatchW, 18f), version, Theme.SmallRight);
 
             // A meter, not a pair of numbers - at a glance which of these have room.
             float frac = row.Entry.m_playerLimit > 0 ? Mathf.Clamp01((float)row.Entry.m_playerCount / row.Entry.m_playerLimit) : 0f;
             Meter(new Rect(metersL + mismatchW - 96f, r.y + 28f, 96f, 5f), frac);
 
-            if (GUI.Button(r, GUIContent.none, BRATAVIK.Shared.Theme.Blank)) SelectServer(row);
+            if (GUI.Button(r, GUIContent.none, Theme.Blank)) SelectServer(row);
         }
 
         private static void SelectServer(BrowserData.Row row)
@@ -249,11 +249,11 @@ namespace BRATAVIK.Skald
                 Chrome.Row(row, ("wld" + w.m_name).GetHashCode(), on);
 
                 GUI.Label(new Rect(row.x + 16f, row.y + 4f, row.width - 100f, 20f), w.m_name,
-                    on ? BRATAVIK.Shared.Theme.BodyHi : BRATAVIK.Shared.Theme.Body);
-                GUI.Label(new Rect(row.x + 16f, row.y + 22f, row.width - 100f, 18f), "seed " + Worlds.SeedOf(w), BRATAVIK.Shared.Theme.Small);
-                GUI.Label(new Rect(row.xMax - 88f, row.y, 80f, row.height), Worlds.SourceOf(w), BRATAVIK.Shared.Theme.SmallRight);
+                    on ? Theme.BodyHi : Theme.Body);
+                GUI.Label(new Rect(row.x + 16f, row.y + 22f, row.width - 100f, 18f), "seed " + Worlds.SeedOf(w), Theme.Small);
+                GUI.Label(new Rect(row.xMax - 88f, row.y, 80f, row.height), Worlds.SourceOf(w), Theme.SmallRight);
 
-                if (GUI.Button(row, GUIContent.none, BRATAVIK.Shared.Theme.Blank)) Worlds.Select(w);
+                if (GUI.Button(row, GUIContent.none, Theme.Blank)) Worlds.Select(w);
             }
             GUI.EndScrollView();
 
@@ -294,7 +294,7 @@ namespace BRATAVIK.Skald
             Chrome.Field(r);
             string q = GUI.TextField(r, _search ?? "", 64, Chrome.Entry);
             if (string.IsNullOrEmpty(q))
-                GUI.Label(new Rect(r.x + 8f + 9f, r.y, r.width, r.height), "Search", BRATAVIK.Shared.Theme.Dim);
+                GUI.Label(new Rect(r.x + 8f + 9f, r.y, r.width, r.height), "Search", Theme.Dim);
             // Only an actual change is passed on, so the servers page is not refiltered every
             // frame.
             if (q != _search)

@@ -19,15 +19,15 @@ namespace BRATAVIK.Skald
 
             float y = area.y;
 
-            GUI.Label(new Rect(area.x, y, area.width, 32f), world.m_name, BRATAVIK.Shared.Theme.Heading);
+            GUI.Label(new Rect(area.x, y, area.width, 32f), world.m_name, Theme.Heading);
             y += 36f;
 
             float cw = (area.width - 16f) / 3f;
-            Stat(new Rect(area.x, y, cw, 58f), "SEED", Worlds.SeedOf(world), BRATAVIK.Shared.Theme.TextHi);
-            Stat(new Rect(area.x + cw + 8f, y, cw, 58f), "STORAGE", Worlds.SourceOf(world), BRATAVIK.Shared.Theme.TextHi);
+            Stat(new Rect(area.x, y, cw, 58f), "SEED", Worlds.SeedOf(world), Theme.TextHi);
+            Stat(new Rect(area.x + cw + 8f, y, cw, 58f), "STORAGE", Worlds.SourceOf(world), Theme.TextHi);
             // Reflects the hosting checkbox, not the world itself, so it changes as the box below
             // is ticked.
-            Stat(new Rect(area.x + (cw + 8f) * 2f, y, cw, 58f), "MODE", _openServer ? "Hosting" : "Solo", _openServer ? BRATAVIK.Shared.Theme.Good : BRATAVIK.Shared.Theme.Text);
+            Stat(new Rect(area.x + (cw + 8f) * 2f, y, cw, 58f), "MODE", _openServer ? "Hosting" : "Solo", _openServer ? Theme.Good : Theme.Text);
             y += 74f;
 
             float footH = 52f;
@@ -52,7 +52,7 @@ namespace BRATAVIK.Skald
             iy += 36f;
 
             GUI.Label(new Rect(inner.x + 24f, iy, inner.width - 24f, 20f),
-                _openServer ? "Other players can join this world while you are playing it." : "Only you can play this world.", BRATAVIK.Shared.Theme.Dim);
+                _openServer ? "Other players can join this world while you are playing it." : "Only you can play this world.", Theme.Dim);
             GUI.enabled = true;
 
             // The password is passed on as typed, including when the world is not open.
