@@ -16,7 +16,7 @@ namespace BRATAVIK.Skald
         /// would treat the two windows as one.
         /// </summary>
         private const int WindowId = unchecked((int)0x534B4C44); // 'SKLD'
-        private const float G = 8f;
+        private const float Gap = 8f;
 
         private const float RailW = 210f;
         private const float ListW = 400f;

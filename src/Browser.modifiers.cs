@@ -19,13 +19,13 @@ namespace BRATAVIK.Skald
             float y = area.y;
             GUI.Label(new Rect(area.x, y, area.width, 18f), "Presets", Theme.Small);
             y += 24f;
-            float pw = (area.width - 16f) / 3f;
+            float pw = (area.width - Gap * 2f) / 3f;
             for (int i = 0; i < Modifiers.Presets.Length; i++)
             {
                 var preset = Modifiers.Presets[i];
                 // Presets are laid out three to a row; the fixed 84 pixel step below leaves room
                 // for two rows, so more than six would overlap.
-                var pr = new Rect(area.x + (i % 3) * (pw + 8f), y + (i / 3) * 38f, pw, 32f);
+                var pr = new Rect(area.x + (i % 3) * (pw + Gap), y + (i / 3) * 38f, pw, 32f);
                 if (Button(pr, Modifiers.PresetName(preset)))
                 {
                     Modifiers.ApplyPreset(Worlds.Selected, preset);
@@ -77,17 +77,17 @@ namespace BRATAVIK.Skald
             Chrome.Rule(new Rect(area.x, y, area.width, 1f), false);
             y += 16f;
 
-            float sw = (area.width - 8f) / 2f;
+            float sw = (area.width - Gap) / 2f;
             for (int i = 0; i < Modifiers.Switches.Count; i++)
             {
-                var sw_ = Modifiers.Switches[i];
-                var sr = new Rect(area.x + (i % 2) * (sw + 8f), y + (i / 2) * 30f, sw, 28f);
-                bool on = Modifiers.IsOn(sw_);
+                var toggle = Modifiers.Switches[i];
+                var sr = new Rect(area.x + (i % 2) * (sw + Gap), y + (i / 2) * 30f, sw, 28f);
+                bool on = Modifiers.IsOn(toggle);
                 // Check works on a copy, so Toggle is called only when the click actually changed
                 // the switch.
                 bool now = on;
-                Check(sr, ref now, sw_.Label);
-                if (now != on) Modifiers.Toggle(sw_, now);
+                Check(sr, ref now, toggle.Label);
+                if (now != on) Modifiers.Toggle(toggle, now);
             }
 
             // Done commits the edits to the world; Cancel and Escape reload them, discarding the
@@ -121,8 +121,8 @@ namespace BRATAVIK.Skald
             y += 34f;
 
             // The minimum counts trimmed characters, and Create passes the trimmed name on.
-            bool short_ = (_newName ?? "").Trim().Length < 5;
-            if (short_)
+            bool tooShort = (_newName ?? "").Trim().Length < 5;
+            if (tooShort)
                 GUI.Label(new Rect(area.x + 100f, y, area.width - 100f, 20f), "Five Characters Minimum", Theme.Dim);
             y += 26f;
 
@@ -134,7 +134,7 @@ namespace BRATAVIK.Skald
 
             if (Button(new Rect(panel.xMax - 166f, panel.yMax - 52f, 150f, 40f), "Create", primary: true))
             {
-                if (!short_) { Worlds.Create(_newName.Trim(), _newSeed); _creating = false; _status = "World Created."; }
+                if (!tooShort) { Worlds.Create(_newName.Trim(), _newSeed); _creating = false; _status = "World Created."; }
                 else _status = "That Name Is Too Short.";
             }
             if (Button(new Rect(panel.xMax - 304f, panel.yMax - 52f, 130f, 40f), "Cancel")) _creating = false;
@@ -202,7 +202,7 @@ namespace BRATAVIK.Skald
             if (all.Count == 0) Chrome.EmptyState(list, "No Saves", null);
 
             // With nothing selected, say what the space is for.
-            var detail = new Rect(list.xMax + G * 2f, area.y, area.xMax - list.xMax - G * 2f, area.height - fh);
+            var detail = new Rect(list.xMax + Gap * 2f, area.y, area.xMax - list.xMax - Gap * 2f, area.height - fh);
             var pick = Saves.Selected;
             if (pick == null)
             {

@@ -32,12 +32,12 @@ namespace BRATAVIK.Skald
             GUI.Label(new Rect(area.x + artSize + 16f, y + 32f, area.width - artSize - 16f, 20f), row.Key ?? "", Theme.MonoDim);
             y += artSize + 16f;
 
-            float cw = (area.width - 16f) / 3f;
+            float cw = (area.width - Gap * 2f) / 3f;
             Stat(new Rect(area.x, y, cw, 62f), "PLAYERS", row.Entry.m_playerCount + " / " + row.Entry.m_playerLimit, Theme.TextHi);
-            Stat(new Rect(area.x + cw + 8f, y, cw, 62f), "VERSION",
+            Stat(new Rect(area.x + cw + Gap, y, cw, 62f), "VERSION",
                 row.Entry.m_gameVersion.IsValid() ? row.Entry.m_gameVersion.ToString() : "unknown", row.VersionMismatch ? Theme.Bad : Theme.TextHi);
             bool hasPassword = row.Saved != null && row.Saved.HasPassword;
-            Stat(new Rect(area.x + (cw + 8f) * 2f, y, cw, 62f), "STATUS",
+            Stat(new Rect(area.x + (cw + Gap) * 2f, y, cw, 62f), "STATUS",
                 row.Entry.IsOnline ? "Up" : "Down", row.Entry.IsOnline ? Theme.Good : Theme.Bad);
             y += 78f;
 
@@ -105,7 +105,7 @@ namespace BRATAVIK.Skald
 
             // Only where the current list allows removal.
             GUI.enabled = BrowserData.CanRemoveFromList;
-            if (Button(new Rect(area.x + splitW + 8f, fy2, splitW, RowH), "Remove", danger: true))
+            if (Button(new Rect(area.x + splitW + Gap, fy2, splitW, RowH), "Remove", danger: true))
             {
                 // Return straight after removal, since the row drawn below no longer exists;
                 // GUI.enabled is put back first so the rest of the window is not greyed.

@@ -261,8 +261,8 @@ namespace BRATAVIK.Skald
 
             float by = r.yMax - 38f;
             // Four buttons share the width with three 8 pixel gaps between them.
-            float gap = (r.width - 24f) / 4f;
-            if (Button(new Rect(r.x, by, gap, 34f), "New"))
+            float bw = (r.width - Gap * 3f) / 4f;
+            if (Button(new Rect(r.x, by, bw, 34f), "New"))
             {
                 _newName = "";
                 _newSeed = Worlds.NewSeed();
@@ -270,13 +270,13 @@ namespace BRATAVIK.Skald
             }
             // Modifiers, Saves and Remove all need a selected world.
             GUI.enabled = Worlds.Selected != null;
-            if (Button(new Rect(r.x + gap + 8f, by, gap, 34f), "Modifiers"))
+            if (Button(new Rect(r.x + bw + Gap, by, bw, 34f), "Modifiers"))
             {
                 // Falls back to Worlds.Modifiers when the in-window panel is not available.
                 if (Modifiers.Available()) { Modifiers.Load(Worlds.Selected); _modifiers = true; }
                 else Worlds.Modifiers();
             }
-            if (Button(new Rect(r.x + (gap + 8f) * 2f, by, gap, 34f), "Saves"))
+            if (Button(new Rect(r.x + (bw + Gap) * 2f, by, bw, 34f), "Saves"))
             {
                 Saves.ClearStatus();
                 Saves.Refresh();
@@ -284,7 +284,7 @@ namespace BRATAVIK.Skald
                 _savesScroll = Vector2.zero;
                 _saves = true;
             }
-            if (Button(new Rect(r.x + (gap + 8f) * 3f, by, gap, 34f), "Remove", danger: true)) _removing = true;
+            if (Button(new Rect(r.x + (bw + Gap) * 3f, by, bw, 34f), "Remove", danger: true)) _removing = true;
             GUI.enabled = true;
         }
 

@@ -22,12 +22,12 @@ namespace BRATAVIK.Skald
             GUI.Label(new Rect(area.x, y, area.width, 32f), world.m_name, Theme.Heading);
             y += 36f;
 
-            float cw = (area.width - 16f) / 3f;
+            float cw = (area.width - Gap * 2f) / 3f;
             Stat(new Rect(area.x, y, cw, 58f), "SEED", Worlds.SeedOf(world), Theme.TextHi);
-            Stat(new Rect(area.x + cw + 8f, y, cw, 58f), "STORAGE", Worlds.SourceOf(world), Theme.TextHi);
+            Stat(new Rect(area.x + cw + Gap, y, cw, 58f), "STORAGE", Worlds.SourceOf(world), Theme.TextHi);
             // Reflects the hosting checkbox, not the world itself, so it changes as the box below
             // is ticked.
-            Stat(new Rect(area.x + (cw + 8f) * 2f, y, cw, 58f), "MODE", _openServer ? "Hosting" : "Solo", _openServer ? Theme.Good : Theme.Text);
+            Stat(new Rect(area.x + (cw + Gap) * 2f, y, cw, 58f), "MODE", _openServer ? "Hosting" : "Solo", _openServer ? Theme.Good : Theme.Text);
             y += 74f;
 
             float footH = 52f;
