@@ -80,12 +80,12 @@ namespace BRATAVIK.Skald
         {
             get
             {
-                var panel = FejdStartup.instance;
-                if (panel == null) return true;
-                if (panel.m_createWorldPanel != null && panel.m_createWorldPanel.activeSelf) return true;
-                if (panel.m_serverOptions != null && panel.m_serverOptions.gameObject.activeSelf) return true;
-                if (panel.m_removeWorldDialog != null && panel.m_removeWorldDialog.activeSelf) return true;
-                if (panel.m_manageSavesMenu != null && panel.m_manageSavesMenu.IsVisible()) return true;
+                var startup = FejdStartup.instance;
+                if (startup == null) return true;
+                if (startup.m_createWorldPanel != null && startup.m_createWorldPanel.activeSelf) return true;
+                if (startup.m_serverOptions != null && startup.m_serverOptions.gameObject.activeSelf) return true;
+                if (startup.m_removeWorldDialog != null && startup.m_removeWorldDialog.activeSelf) return true;
+                if (startup.m_manageSavesMenu != null && startup.m_manageSavesMenu.IsVisible()) return true;
                 if (UnifiedPopup.IsVisible()) return true;
                 return false;
             }
@@ -153,15 +153,15 @@ namespace BRATAVIK.Skald
             {
                 if (!IsOpen) return;
 
-                var panel = FejdStartup.instance;
-                if (panel == null) { ForceClose(); return; }
+                var startup = FejdStartup.instance;
+                if (startup == null) { ForceClose(); return; }
 
-                if (panel.m_startGamePanel != null)
+                if (startup.m_startGamePanel != null)
                 {
                     // The native panel is veiled only while this window draws; while Valheim's own
                     // dialogs or popups are up it is shown again.
                     bool take = _drawnOnce && !Suspended;
-                    Veil(panel.m_startGamePanel, take);
+                    Veil(startup.m_startGamePanel, take);
                     if (take && !_announced)
                     {
                         _announced = true;

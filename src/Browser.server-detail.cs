@@ -78,26 +78,26 @@ namespace BRATAVIK.Skald
             }
             GUI.enabled = true;
 
-            var maskR = new Rect(form.x + 392f, fy + 11f, 17f, 9f);
+            var keyR = new Rect(form.x + 392f, fy + 11f, 17f, 9f);
             if (hasPassword)
             {
-                Chrome.KeyMark(maskR, Theme.BrassHi);
-                var saved = GUI.contentColor;
+                Chrome.KeyMark(keyR, Theme.BrassHi);
+                var prev = GUI.contentColor;
                 GUI.contentColor = Theme.BrassHi;
                 GUI.Label(new Rect(form.x + 416f, fy, form.width - 416f, 30f), "Password Saved, Sent Automatically", Theme.Small);
-                GUI.contentColor = saved;
+                GUI.contentColor = prev;
             }
             else
             {
                 GUI.Label(new Rect(form.x + 392f, fy, form.width - 392f, 30f), "No Password Saved", Theme.Small);
             }
 
-            float fy2 = area.yMax - footH + 4f;
+            float footY = area.yMax - footH + 4f;
             float joinW = Mathf.Max(180f, area.width * 0.34f);
             float splitW = (area.width - joinW - 24f) / 2f;
 
             bool fav = BrowserData.IsFavourite(row.Entry.m_joinData);
-            if (Button(new Rect(area.x, fy2, splitW, RowH), fav ? "Unfavourite" : "Favourite"))
+            if (Button(new Rect(area.x, footY, splitW, RowH), fav ? "Unfavourite" : "Favourite"))
             {
                 BrowserData.ToggleFavourite(row.Entry.m_joinData);
                 _status = fav ? "Removed From Favourites." : "Added To Favourites.";
@@ -105,7 +105,7 @@ namespace BRATAVIK.Skald
 
             // Only where the current list allows removal.
             GUI.enabled = BrowserData.CanRemoveFromList;
-            if (Button(new Rect(area.x + splitW + Gap, fy2, splitW, RowH), "Remove", danger: true))
+            if (Button(new Rect(area.x + splitW + Gap, footY, splitW, RowH), "Remove", danger: true))
             {
                 // Return straight after removal, since the row drawn below no longer exists;
                 // GUI.enabled is put back first so the rest of the window is not greyed.
@@ -120,7 +120,7 @@ namespace BRATAVIK.Skald
             // Join is disabled for entries marked unjoinable; a version mismatch alone does not
             // disable it.
             GUI.enabled = !row.Entry.IsUnjoinable;
-            if (Button(new Rect(area.xMax - joinW, fy2, joinW, RowH), "Join", primary: true)) Join(row.Entry.m_joinData, row.Entry.m_serverName);
+            if (Button(new Rect(area.xMax - joinW, footY, joinW, RowH), "Join", primary: true)) Join(row.Entry.m_joinData, row.Entry.m_serverName);
             GUI.enabled = true;
         }
 

@@ -176,13 +176,13 @@ namespace BRATAVIK.Skald
             float metersL = r.xMax - mismatchW - 8f;
             // The name takes the width left of the version column, minus its 32 pixel indent and a
             // 6 pixel gap.
-            float nameL = metersL - r.x - 32f - 6f;
+            float nameW = metersL - r.x - 32f - 6f;
 
             Dot(new Rect(r.x + 16f, r.y + 13f, 6f, 6f), row.Entry.IsOnline ? Theme.Good : Theme.Faint);
-            GUI.Label(new Rect(r.x + 32f, r.y + 5f, nameL, 20f), row.Display ?? "", on ? Theme.BodyHi : Theme.Body);
+            GUI.Label(new Rect(r.x + 32f, r.y + 5f, nameW, 20f), row.Display ?? "", on ? Theme.BodyHi : Theme.Body);
 
             string sub = row.Entry.m_playerCount + " / " + row.Entry.m_playerLimit;
-            GUI.Label(new Rect(r.x + 32f, r.y + 24f, nameL, 18f), sub, Theme.Small);
+            GUI.Label(new Rect(r.x + 32f, r.y + 24f, nameW, 18f), sub, Theme.Small);
 
             if (row.Entry.IsPasswordProtected)
             {

@@ -480,11 +480,11 @@ namespace BRATAVIK.Skald
             }
 
             // These styles are created fresh on every call.
-            var t1 = new GUIStyle(Theme.Heading) { alignment = TextAnchor.MiddleCenter };
-            var t2 = new GUIStyle(Theme.Dim) { alignment = TextAnchor.MiddleCenter };
-            GUI.Label(new Rect(r.x, cy - 12f, r.width, 28), title, t1);
+            var titleStyle = new GUIStyle(Theme.Heading) { alignment = TextAnchor.MiddleCenter };
+            var subStyle = new GUIStyle(Theme.Dim) { alignment = TextAnchor.MiddleCenter };
+            GUI.Label(new Rect(r.x, cy - 12f, r.width, 28), title, titleStyle);
             if (!string.IsNullOrEmpty(sub))
-                GUI.Label(new Rect(r.x, cy + 18f, r.width, 22), sub, t2);
+                GUI.Label(new Rect(r.x, cy + 18f, r.width, 22), sub, subStyle);
         }
 
         // An indicator dot with an optional halo.

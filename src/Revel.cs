@@ -163,8 +163,8 @@ namespace BRATAVIK.Skald
 			// With the 250 degree arc and 10 revellers each slice is 25 degrees, with up to 15
 			// degrees of jitter. A lone reveller gets no slice and stands right at the edge of the
 			// camera gap.
-			float gap = count > 1 ? arc / count : 0f;
-			float angle = bearing + CameraGap + gap * index + (float)(rng.NextDouble() * gap * 0.6);
+			float slice = count > 1 ? arc / count : 0f;
+			float angle = bearing + CameraGap + slice * index + (float)(rng.NextDouble() * slice * 0.6);
 			// The distance ranges from 0.72 to 1.22 times the radius.
 			float distance = radius * (0.72f + (float)rng.NextDouble() * 0.5f);
 			float a = angle * Mathf.Deg2Rad;
@@ -220,18 +220,18 @@ namespace BRATAVIK.Skald
 						&& name.IndexOf("stone", StringComparison.OrdinalIgnoreCase) < 0) continue;
 
 					Bounds bounds = renderer.bounds;
-					Vector3 high = bounds.center;
-					high.y = centre.y;
+					Vector3 ground = bounds.center;
+					ground.y = centre.y;
 					// Distance is measured on the ground plane only; the bounds centre is dropped
 					// to the crowd's height first.
-					if ((high - centre).sqrMagnitude > ObstacleSearch * ObstacleSearch) continue;
+					if ((ground - centre).sqrMagnitude > ObstacleSearch * ObstacleSearch) continue;
 
 					float size = Mathf.Max(bounds.extents.x, bounds.extents.z);
 					// Pieces narrower than a quarter metre are ignored; larger ones get a 0.4 m
 					// margin, capped at 3 m.
 					if (size < 0.25f) continue;
 
-					obstacles.Add(new Obstacle { Centre = high, Radius = Mathf.Min(size + 0.4f, ObstacleMaxClearance) });
+					obstacles.Add(new Obstacle { Centre = ground, Radius = Mathf.Min(size + 0.4f, ObstacleMaxClearance) });
 				}
 			}
 			catch (Exception e) { Safety.Failed("Revel.FindObstacles", e); }

@@ -152,14 +152,14 @@ namespace BRATAVIK.Skald
 				if (rng.Next(100) < 30) vis.SetShoulderItem(Hash(wardrobe.Pick(wardrobe.Capes, rng)), 0, 1);
 			}
 
-			Smoke(vis, style, rng);
+			HoldProp(vis, style, rng);
 		}
 
 		/// <summary>
 		/// The prop. A bong goes into the right-hand item slot; a joint, when one resolves, is
 		/// attached to the right hand as a bare visual.
 		/// </summary>
-		void Smoke(VisEquipment vis, Style style, System.Random rng)
+		void HoldProp(VisEquipment vis, Style style, System.Random rng)
 		{
 			if (!SkaldPlugin.RevelProps.Value) return;
 
