@@ -15,7 +15,7 @@ namespace BRATAVIK.Skald
         /// The id must not collide with any other GUI.Window id drawn in the same frame, or IMGUI
         /// would treat the two windows as one.
         /// </summary>
-        private const int WindowId = unchecked((int)0x534B4C44); // 'SKLD'
+        private const int WindowId = 0x534B4C44; // 'SKLD'
         private const float Gap = 8f;
 
         private const float RailW = 210f;
@@ -262,8 +262,7 @@ namespace BRATAVIK.Skald
             // Half padding above, so the masthead sits higher than the side margins.
             var inner = new Rect(pad, pad * 0.5f, win.width - pad * 2f, win.height - pad);
 
-            float below = DrawMasthead(inner);
-            float bodyTop = below;
+            float bodyTop = DrawMasthead(inner);
             // The footer takes the last RowH of the inner area; the body ends 24 pixels above it
             // to leave room for the rule drawn 16 pixels above the footer.
             float bodyBottom = inner.yMax - RowH;

@@ -335,8 +335,7 @@ namespace BRATAVIK.Skald
         {
             try
             {
-                var dispatch = global::MultiBackendMatchmaking.Instance;
-                var backends = dispatch?.Backends;
+                var backends = MultiBackendMatchmaking.Instance?.Backends;
                 if (backends == null || backends.Count == 0) return false;
 
                 var backendCopy = new List<IMatchmakingBackend>(backends);

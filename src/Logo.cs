@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;
@@ -77,9 +78,9 @@ namespace BRATAVIK.Skald
         /// Every active image under the main menu that describes itself as a logo,
         /// in hierarchy order rather than by size.
         /// </summary>
-        static System.Collections.Generic.List<Image> Find(GameObject mainMenu)
+        static List<Image> Find(GameObject mainMenu)
         {
-            var found = new System.Collections.Generic.List<Image>();
+            var found = new List<Image>();
             // Passing true includes inactive children, and ActiveWithin then filters them, so an
             // inactive ancestor is judged by this code rather than by Unity.
             foreach (var image in mainMenu.GetComponentsInChildren<Image>(true))

@@ -198,7 +198,7 @@ namespace BRATAVIK.Skald
         /// <summary>Fallback for a label that cannot be read off the control.</summary>
         static string Pretty(object value)
         {
-            var raw = (value == null ? null : value.ToString()) ?? "";
+            var raw = value?.ToString() ?? "";
             if (raw.Length == 0) return raw;
 
             var sb = new StringBuilder(raw.Length + 4);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 namespace BRATAVIK.Skald
@@ -94,13 +95,13 @@ namespace BRATAVIK.Skald
 		}
 
 		static GameObject StaticGameObject(Type type, string field)
-			=> type.GetField(field, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)?.GetValue(null) as GameObject;
+			=> type.GetField(field, BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as GameObject;
 
 		static Type FindWeedheimType()
 		{
 			try
 			{
-				foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+				foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
 				{
 					string name = assembly.GetName().Name;
 					// The name filter is a substring match, so assemblies whose names merely

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using HarmonyLib;
 using UnityEngine;
 
 namespace BRATAVIK.Skald
@@ -14,7 +15,7 @@ namespace BRATAVIK.Skald
 	/// added beside the character preview. Everything is rebuilt on each start and cleared first.
 	/// </para>
 	/// </summary>
-	[HarmonyLib.HarmonyPatch]
+	[HarmonyPatch]
 	internal static class Revel
 	{
 		static readonly List<Reveller> Revellers = new List<Reveller>();
@@ -57,8 +58,8 @@ namespace BRATAVIK.Skald
 		static float _nextPuff;
 		static int _puffTurn;
 
-		[HarmonyLib.HarmonyPatch(typeof(FejdStartup), "Start")]
-		[HarmonyLib.HarmonyPostfix]
+		[HarmonyPatch(typeof(FejdStartup), "Start")]
+		[HarmonyPostfix]
 		static void Start(FejdStartup __instance)
 		{
 			try

@@ -99,7 +99,7 @@ namespace BRATAVIK.Skald
 
         private static string FilePath
         {
-            get { return Path.Combine(Path.Combine(BepInEx.Paths.ConfigPath, "Skald"), "servers.json"); }
+            get { return Path.Combine(Folder.Override, "servers.json"); }
         }
 
         internal static string KeyFor(ServerJoinData join)

@@ -51,7 +51,7 @@ namespace BRATAVIK.Shared
         }
 
         // An array's elements; empty for anything else.
-        public IReadOnlyList<JsonValue> Items => _kind == Kind.Array ? _items : (IReadOnlyList<JsonValue>)Array.Empty<JsonValue>();
+        public IReadOnlyList<JsonValue> Items => _kind == Kind.Array ? _items : Array.Empty<JsonValue>();
 
         public string AsString(string def) => _kind == Kind.String ? _text : def;
 
