@@ -36,10 +36,12 @@ namespace BRATAVIK.Skald
         internal static ConfigEntry<float> RevelSmokeInterval;
         internal static ConfigEntry<bool> RevelHotTub;
         internal static ConfigEntry<float> RevelRadius;
-// ----- Browser -----
+
+        // ----- Browser -----
         internal static ConfigEntry<bool> BrowserEnabled;
         internal static ConfigEntry<bool> BrowserPasswords;
-private Harmony _harmony;
+
+        private Harmony _harmony;
 
         void Awake()
         {
@@ -86,7 +88,8 @@ private Harmony _harmony;
 
             RevelRadius = Config.Bind("Revel", "Radius", 3f,
                 "How far out from your character they stand, in metres. They keep clear of the line between the camera and your own viking either way.");
-BrowserEnabled = Config.Bind("Browser", "Enabled", true,
+
+            BrowserEnabled = Config.Bind("Browser", "Enabled", true,
                 "Replace Valheim's Start Game and Join Game window with Skald's own. Turn this off to get the game's window back exactly as it was; nothing else about the mod changes.");
 
             BrowserPasswords = Config.Bind("Browser", "Passwords", true,
@@ -122,7 +125,6 @@ BrowserEnabled = Config.Bind("Browser", "Enabled", true,
         }
 
         void Update()
-
         {
             // The browser runs only on the title screen, which is detected by FejdStartup.instance
             // being present. An exception is reported instead of repeating unhandled every frame.
@@ -130,7 +132,6 @@ BrowserEnabled = Config.Bind("Browser", "Enabled", true,
         }
 
         void OnGUI()
-
         {
             // OnGUI can run several times per frame, so a failure while drawing is reported each
             // time it happens.
