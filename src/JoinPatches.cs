@@ -133,7 +133,7 @@ namespace BRATAVIK.Skald
                 try
                 {
                     // A password the game already has always wins over Skald's.
-                    if (!string.IsNullOrEmpty(__result)) return; // the list already has one
+                    if (!string.IsNullOrEmpty(__result)) return;
                     if (!SkaldPlugin.BrowserPasswords.Value) return;
 
                     var key = JoinPatches._pendingKey;
