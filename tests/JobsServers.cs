@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Skald.Tests
 {
-    /// <summary>Jobs 12-15: the servers page, through the example, with servers.txt standing in for the network.</summary>
+    /// <summary>The servers page, through the example, with servers.txt standing in for the network.</summary>
     public class JobsServers
     {
         // Field centres, from the example's `screen`: the search and add fields, and the notes form of a
@@ -46,7 +46,7 @@ namespace Skald.Tests
                 .RootElement.GetProperty("servers").EnumerateArray().Single(e => e.GetProperty("key").GetString() == key);
 
         [Fact]
-        public void Job12_ServersPage_SourcesWithTotals_CommunityMerged_SortAndSearch()
+        public void ServersPage_SourcesWithTotals_CommunityMerged_SortAndSearch()
         {
             using var game = WithServers();
             string output = game.Run("start", "click Servers", "click Community", "screen",
@@ -65,7 +65,7 @@ namespace Skald.Tests
         }
 
         [Fact]
-        public void Job13_AddByAddress_FavouriteAndUnfavourite_RemoveFromList()
+        public void AddByAddress_FavouriteAndUnfavourite_RemoveFromList()
         {
             using var game = WithServers();
             string output = game.Run("start", "click Servers", AddressField, "type 192.0.2.9:2457", "click Add", "screen",
@@ -80,7 +80,7 @@ namespace Skald.Tests
         }
 
         [Fact]
-        public void Job14_ServerNotes_SavedWithProtectedPassword_ReadBackNextStart_ForgetKey()
+        public void ServerNotes_SavedWithProtectedPassword_ReadBackNextStart_ForgetKey()
         {
             using var game = WithServers();
             game.Run("start", "click Servers", "click Friends", "click Odin's Hall",
@@ -111,7 +111,7 @@ namespace Skald.Tests
         }
 
         [Fact]
-        public void Job15_Join_RecordsLastAndRecent_SendsSavedPassword_Rejoins_NeverLeaksItToAnotherServer()
+        public void Join_RecordsLastAndRecent_SendsSavedPassword_Rejoins_NeverLeaksItToAnotherServer()
         {
             using var game = WithServers();
             string first = game.Run("start", "click Servers", "click Friends", "click Odin's Hall",

@@ -7,11 +7,11 @@ using Xunit;
 
 namespace Skald.Tests
 {
-    /// <summary>Jobs 1-6: loading, the title screen and the browser's frame, each through the example.</summary>
+    /// <summary>Loading, the title screen and the browser's frame, each through the example.</summary>
     public class JobsTitle
     {
         [Fact]
-        public void Job01_Loading_WritesEverySettingAndAnEditedValueChangesTheNextStart()
+        public void Loading_WritesEverySettingAndAnEditedValueChangesTheNextStart()
         {
             using var game = new Game();
             string first = game.Run();
@@ -30,7 +30,7 @@ namespace Skald.Tests
         }
 
         [Fact]
-        public void Job02_Logo_LargestImageLoggedOnce_MissingFileWarns_SettingOffLeavesIt()
+        public void Logo_LargestImageLoggedOnce_MissingFileWarns_SettingOffLeavesIt()
         {
             using var game = new Game();
             string shown = game.Run("title");
@@ -53,7 +53,7 @@ namespace Skald.Tests
         }
 
         [Fact]
-        public void Job03_Music_BundledTrackLoopedAndClamped_OwnTrackInOverrideFolderWins()
+        public void Music_BundledTrackLoopedAndClamped_OwnTrackInOverrideFolderWins()
         {
             using var game = new Game();
             game.Write(Printed.Cfg, "[Music]\nVolume = 3\n");
@@ -85,7 +85,7 @@ namespace Skald.Tests
         }
 
         [Fact]
-        public void Job04_Revel_CrowdAndHotTubRebuiltPerTitle_WeedheimPropsAndPuffsInTurn()
+        public void Revel_CrowdAndHotTubRebuiltPerTitle_WeedheimPropsAndPuffsInTurn()
         {
             using (var plain = new Game())
             {
@@ -116,7 +116,7 @@ namespace Skald.Tests
         }
 
         [Fact]
-        public void Job05_SkaldProps_ReportsWhatResolvedWithAndWithoutWeedheim()
+        public void SkaldProps_ReportsWhatResolvedWithAndWithoutWeedheim()
         {
             using (var weed = new Game(weedheim: true))
             {
@@ -137,7 +137,7 @@ namespace Skald.Tests
         }
 
         [Fact]
-        public void Job06_Browser_OpensOverStartGame_BackAndEscapeClose_SettingOffLeavesGamesPanel()
+        public void Browser_OpensOverStartGame_BackAndEscapeClose_SettingOffLeavesGamesPanel()
         {
             using var game = new Game();
             string output = game.Run("start", "screen", "click Back", "screen",

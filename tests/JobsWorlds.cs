@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Skald.Tests
 {
-    /// <summary>Jobs 7-11: the worlds page and its sheets, each through the example.</summary>
+    /// <summary>The worlds page and its sheets, each through the example.</summary>
     public class JobsWorlds
     {
         // Field centres, from the example's `screen`.
@@ -26,7 +26,7 @@ namespace Skald.Tests
             Directory.Exists(game.File(folder)) ? Directory.GetFiles(game.File(folder)).Select(Path.GetFileName).OrderBy(f => f).ToArray() : new string[0];
 
         [Fact]
-        public void Job07_WorldsPage_ListsSearchesSelectsAndStartsWithHostingOptions()
+        public void WorldsPage_ListsSearchesSelectsAndStartsWithHostingOptions()
         {
             using var game = WithWorlds();
             string output = game.Run("start", "screen", SearchField, "type fro", "screen",
@@ -44,7 +44,7 @@ namespace Skald.Tests
         }
 
         [Fact]
-        public void Job08_NewWorld_RefusesShortName_RerollsSeed_CreatesWorldFile()
+        public void NewWorld_RefusesShortName_RerollsSeed_CreatesWorldFile()
         {
             using var game = new Game();
             string output = game.Run("start", "click New", "screen", NewNameField, "type Mid", "click Create",
@@ -59,7 +59,7 @@ namespace Skald.Tests
         }
 
         [Fact]
-        public void Job09_RemoveWorld_DeletesTheWorldAndItsBackups()
+        public void RemoveWorld_DeletesTheWorldAndItsBackups()
         {
             using var game = WithWorlds();
             string output = game.Run("start", "click Remove", "click Delete", "screen");
@@ -69,7 +69,7 @@ namespace Skald.Tests
         }
 
         [Fact]
-        public void Job10_WorldModifiers_PresetResetSliderSwitch_DoneSaves_CancelDiscards_AlsoAfterTitle()
+        public void WorldModifiers_PresetResetSliderSwitch_DoneSaves_CancelDiscards_AlsoAfterTitle()
         {
             using var game = new Game();
             game.Write("worlds_local/Asgard.fwl", "seed=aaaa\n");
@@ -87,7 +87,7 @@ namespace Skald.Tests
         }
 
         [Fact]
-        public void Job11_Saves_MoveToCloudAndBack_CapacityRefusal_DeleteBackupAndSave()
+        public void Saves_MoveToCloudAndBack_CapacityRefusal_DeleteBackupAndSave()
         {
             using var game = WithWorlds();
             string listed = game.Run("start", "click Saves", "screen", "click Move To Cloud");
